@@ -581,6 +581,9 @@ namespace Evreria.Act.FurtherProcessingStructuredExport
 				DocName = pDocument.Name;
 
 				//create a directory under exportpath with the document name
+				// Each document starts again from the configured export path, so every
+				// top-level document gets its own folder directly under it.
+				this.mExportPath = this.mParameterSet.ExportPath;
 				if (! this.mExportPath.EndsWith ("\\"))
 					this.mExportPath += "\\";
 				// The check runs before the name is appended, so a document name containing ".."
