@@ -81,14 +81,14 @@ namespace Infragistics.Win.UltraWinEditors
     public delegate void EditorButtonEventHandler(object sender, EditorButtonEventArgs e);
 
     /// <summary>A text box with buttons on its right edge.</summary>
-    public class UltraTextEditor : TextBox, ISupportInitialize
+    public class UltraTextEditor : UserControl, ISupportInitialize
     {
-        private readonly Panel mButtonPanel = new Panel { Dock = DockStyle.Right, Width = 0 };
+        private readonly TextBox mTextBox = new TextBox { Dock = DockStyle.Fill };
 
         public UltraTextEditor()
         {
-            Controls.Add(mButtonPanel);
-            TextChanged += delegate { if (ValueChanged != null) ValueChanged(this, EventArgs.Empty); };
+            Controls.Add(mTextBox);
+            mTextBox.TextChanged += delegate { if (ValueChanged != null) ValueChanged(this, EventArgs.Empty); };
         }
 
         public event EventHandler ValueChanged;
@@ -96,12 +96,13 @@ namespace Infragistics.Win.UltraWinEditors
 
         public List<EditorButton> ButtonsRight { get; } = new List<EditorButton>();
 
+        public override string Text { get { return mTextBox.Text; } set { mTextBox.Text = value; } }
+
         public void BeginInit() { }
 
-        /// <summary>Shows one WinForms button per editor button.</summary>
+        /// <summary>Shows one WinForms button per editor button, right of the text.</summary>
         public void EndInit()
         {
-            mButtonPanel.Controls.Clear();
             foreach (EditorButton button in ButtonsRight)
             {
                 EditorButton current = button;
@@ -110,12 +111,10 @@ namespace Infragistics.Win.UltraWinEditors
                     Text = string.IsNullOrEmpty(button.Text) ? "..." : button.Text,
                     Image = button.Appearance != null ? button.Appearance.Image as Image : null,
                     Dock = DockStyle.Right,
-                    Width = button.Width > 0 ? button.Width : ClientSize.Height + 4,
-                    Cursor = Cursors.Default,
+                    Width = button.Width > 0 ? button.Width : 30,
                 };
                 control.Click += delegate { if (EditorButtonClick != null) EditorButtonClick(this, new EditorButtonEventArgs(current)); };
-                mButtonPanel.Controls.Add(control);
-                mButtonPanel.Width += control.Width;
+                Controls.Add(control);
             }
         }
     }
