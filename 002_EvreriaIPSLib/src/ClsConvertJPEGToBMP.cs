@@ -240,7 +240,7 @@ namespace Evreria.IPSLib
                 // A missing input file fails early with an explicit message instead of an error
                 // from the image loader.
                 if (!File.Exists(pJpegFileName))
-                    throw new ClsExplicitException(ClsIpsGlobal.GetMessage(enResource.MediumFileNameExistFailed,
+                    throw new ClsExplicitException(ClsIpsGlobal.GetMessage(enResource.FileNotExists,
                         pJpegFileName), sMethodName);
 
                 sMethodName = "Licensing";

@@ -32,7 +32,7 @@ namespace Evreria.IPSLib
                 // Only null is rejected. Readability and position of the stream are not checked.
                 if (pMediumStream == null)
                 {
-                    throw new Evreria.Exceptions.ClsExplicitException(ClsIpsGlobal.Rm.GetMessage(enResource.argument_empty, new
+                    throw new Evreria.Exceptions.ClsExplicitException(ClsIpsGlobal.Rm.GetMessage(Evreria.Resources.enResource.argument_empty, new
                         object[] { "pMediumStream" }), stage);
                 }
 
@@ -196,17 +196,17 @@ namespace Evreria.IPSLib
                 // object is created.
                 if (string.IsNullOrEmpty(pJpegFileName))
                 {
-                    throw new Evreria.Exceptions.ClsExplicitException(ClsIpsGlobal.Rm.GetMessage(enResource.argument_empty, new
+                    throw new Evreria.Exceptions.ClsExplicitException(ClsIpsGlobal.Rm.GetMessage(Evreria.Resources.enResource.argument_empty, new
                         object[] { "pTIFFFileName" }), stage);
                 }
                 if (string.IsNullOrEmpty(pNewTiffFileName))
                 {
-                    throw new Evreria.Exceptions.ClsExplicitException(ClsIpsGlobal.Rm.GetMessage(enResource.argument_empty, new
+                    throw new Evreria.Exceptions.ClsExplicitException(ClsIpsGlobal.Rm.GetMessage(Evreria.Resources.enResource.argument_empty, new
                         object[] { "pNewBMPFileName" }), stage);
                 }
                 if (!File.Exists(pJpegFileName))
                 {
-                    const enResource ENFIRE = Evreria.Resources.enResource.file_xxx_doesnotexist;
+                    const enResource ENFIRE = enResource.FileNotExists;
                     throw new Evreria.Exceptions.ClsExplicitException(ClsIpsGlobal.GetMessage(ENFIRE, new object[] { pJpegFileName }), stage);
                 }
 

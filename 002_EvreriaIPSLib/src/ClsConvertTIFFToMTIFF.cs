@@ -7,7 +7,6 @@ using System.ComponentModel.Design;
 using Accusoft.ImagXpressSdk;
 
 using Evreria.Exceptions;
-using Evreria.FileSystem;
 
 
 

@@ -57,11 +57,11 @@ namespace Evreria.IPSLib
             }
             catch (Evreria.Exceptions.ClsException ex)
             {
-                throw new Evreria.Exceptions.ClsException(ex, ClsIpsGlobal.Rm.GetMessage(enResource.OPERATION_FAILED), cFUNCTION_NAME);
+                throw new Evreria.Exceptions.ClsException(ex, ClsIpsGlobal.Rm.GetMessage(Evreria.Resources.enResource.OPERATION_FAILED), cFUNCTION_NAME);
             }
             catch (System.Exception ex)
             {
-                throw new Evreria.Exceptions.ClsException(ex, ClsIpsGlobal.Rm.GetMessage(enResource.OPERATION_FAILED), cFUNCTION_NAME);
+                throw new Evreria.Exceptions.ClsException(ex, ClsIpsGlobal.Rm.GetMessage(Evreria.Resources.enResource.OPERATION_FAILED), cFUNCTION_NAME);
             }
         }
 
@@ -94,10 +94,10 @@ namespace Evreria.IPSLib
                 // The argument checks throw ClsExplicitException, which the outer catch rethrows
                 // as is instead of wrapping it as an operation failure.
                 if (string.IsNullOrEmpty(pTextFileName))
-                    throw new ClsExplicitException(ClsIpsGlobal.Rm.GetMessage(enResource.NULL_REFERENCE, "pTextFileName"), cFUNCTION_NAME);
+                    throw new ClsExplicitException(ClsIpsGlobal.Rm.GetMessage(Evreria.Resources.enResource.NULL_REFERENCE, "pTextFileName"), cFUNCTION_NAME);
 
                 if (!System.IO.File.Exists(pTextFileName))
-                    throw new ClsExplicitException(ClsIpsGlobal.GetMessage(enResource.FILE_NOT_EXISTS, pTextFileName), cFUNCTION_NAME);
+                    throw new ClsExplicitException(ClsIpsGlobal.GetMessage(enResource.FileNotExists, pTextFileName), cFUNCTION_NAME);
 
                 string[] lTifFiles = null;
                 Dictionary<int, string> lImagefiles = new Dictionary<int, string>();
@@ -170,7 +170,7 @@ namespace Evreria.IPSLib
                         endOfLineMaxChars = (int)((double)_DPIWidth / (2.6 * pFontSize));
                         break;
                     default:
-                        throw new ClsExplicitException(ClsIpsGlobal.GetMessage(enResource.INVALID_PARAMETER_VALUE, pDpi), cFUNCTION_NAME);
+                        throw new ClsExplicitException(ClsIpsGlobal.Rm.GetMessage(Evreria.Resources.enResource.INVALID_PARAMETER_VALUE, pDpi), cFUNCTION_NAME);
                 }
 
                 // The lines per page come from the pixel height. For example, 3507 px at 300 dpi
@@ -188,7 +188,7 @@ namespace Evreria.IPSLib
                         LimitLinesPerTiff = (int)((double)_DPIHeight / (3.508 * pFontSize));
                         break;
                     default:
-                        throw new ClsExplicitException(ClsIpsGlobal.GetMessage(enResource.INVALID_PARAMETER_VALUE, pDpi), cFUNCTION_NAME);
+                        throw new ClsExplicitException(ClsIpsGlobal.Rm.GetMessage(Evreria.Resources.enResource.INVALID_PARAMETER_VALUE, pDpi), cFUNCTION_NAME);
                 }
 
 
@@ -465,11 +465,11 @@ namespace Evreria.IPSLib
             }
             catch (Evreria.Exceptions.ClsException ex)
             {
-                throw new Evreria.Exceptions.ClsException(ex, ClsIpsGlobal.Rm.GetMessage(enResource.OPERATION_FAILED), cFUNCTION_NAME);
+                throw new Evreria.Exceptions.ClsException(ex, ClsIpsGlobal.Rm.GetMessage(Evreria.Resources.enResource.OPERATION_FAILED), cFUNCTION_NAME);
             }
             catch (System.Exception ex)
             {
-                throw new Evreria.Exceptions.ClsException(ex, ClsIpsGlobal.Rm.GetMessage(enResource.OPERATION_FAILED), cFUNCTION_NAME);
+                throw new Evreria.Exceptions.ClsException(ex, ClsIpsGlobal.Rm.GetMessage(Evreria.Resources.enResource.OPERATION_FAILED), cFUNCTION_NAME);
             }
             finally
             {

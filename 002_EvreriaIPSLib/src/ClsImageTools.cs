@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.IO;
 using System.Drawing;
-using Accusoft.PdfXpressSdk;
 using Accusoft.ImagXpressSdk;
 using Evreria.ServiceLogging;
 using Evreria.Exceptions;

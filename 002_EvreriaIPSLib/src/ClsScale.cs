@@ -4,11 +4,7 @@ using System.Drawing;
 
 using Accusoft.ImagXpressSdk;
 
-using Evreria.Base;
-using Evreria.Objects;
 using Evreria.Exceptions;
-using Evreria.Interfaces;
-using Evreria.Services.LoggingService;
 
 
 /*****************************************************************************/

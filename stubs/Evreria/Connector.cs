@@ -106,12 +106,50 @@ namespace Evreria.Connector
         public MediumFormat Format { get; set; }
         public bool Empty { get; set; }
         public string FileName { get; set; }
+        public string Identifier { get; set; } = Guid.NewGuid().ToString();
+        public Document Document { get; internal set; }
+        public bool Deleted { get; private set; }
+
+        /// <summary>Marks the medium deleted; Save makes it so.</summary>
+        public void Delete() { Deleted = true; }
+
+        /// <summary>Persists the medium: a deleted one leaves its document and its content file goes.</summary>
+        public void Save()
+        {
+            if (!Deleted)
+                return;
+            if (Document != null)
+                Document.Media.Remove(this);
+            if (File.Exists(FileName))
+                File.Delete(FileName);
+        }
 
         public void WriteToStream(Stream pStream)
         {
             using (FileStream content = File.OpenRead(FileName))
                 content.CopyTo(pStream);
         }
+    }
+
+    /// <summary>The media of one document; adding a medium makes the document its owner.</summary>
+    public class MediumColl : System.Collections.ObjectModel.Collection<Medium>
+    {
+        private readonly Document mOwner;
+        public MediumColl(Document pOwner) { mOwner = pOwner; }
+
+        protected override void InsertItem(int pIndex, Medium pMedium)
+        {
+            pMedium.Document = mOwner;
+            base.InsertItem(pIndex, pMedium);
+        }
+    }
+
+    /// <summary>The batch a document tree belongs to; the tree is held in memory, so loading has nothing to read.</summary>
+    public class Batch
+    {
+        public Batch(Document pRoot) { Root = pRoot; }
+        public Document Root { get; private set; }
+        public void LoadBatch() { }
     }
 
     public class Dsd
@@ -145,7 +183,7 @@ namespace Evreria.Connector
             Name = pName;
             Process = pProcess;
             SubDocuments = new List<Document>();
-            Media = new List<Medium>();
+            Media = new MediumColl(this);
             Fields = new FieldColl();
             Tables = new FieldTableColl();
         }
@@ -154,7 +192,10 @@ namespace Evreria.Connector
         public Process Process { get; private set; }
         public Document Parent { get; private set; }
         public List<Document> SubDocuments { get; private set; }
-        public List<Medium> Media { get; private set; }
+        public MediumColl Media { get; private set; }
+
+        /// <summary>The batch of the tree this document belongs to.</summary>
+        public Batch Batch { get { return Parent != null ? Parent.Batch : new Batch(this); } }
         public FieldColl Fields { get; private set; }
         public FieldTableColl Tables { get; private set; }
 

@@ -42,6 +42,12 @@ namespace Evreria.Exceptions
     /// <summary>An error the code raises on purpose, with its own message.</summary>
     public class ClsExplicitException : ClsException
     {
+        /// <summary>Raises a caught exception again as an explicit one, with its message.</summary>
+        public ClsExplicitException(ClsException pInner)
+            : base(pInner, pInner.IdentifiedString, pInner.Where, pInner.Context)
+        {
+        }
+
         public ClsExplicitException(ClsIdentifiedString pMessage, string pWhere)
             : base(null, pMessage, pWhere, null)
         {

@@ -34,6 +34,15 @@ namespace Evreria.Logging
             INFO,
             DEBUG,
             Exception,
+            Error,
+            Warning,
+            Start,
+            Context,
+            Information = INFO,
+            Debug = DEBUG,
+            error = Error,
+            Err = Error,
+            Wrn = Warning,
         }
     }
 
@@ -43,7 +52,7 @@ namespace Evreria.Logging
         public bool LoggingInFile { get; set; }
         public bool UnlimitedLogMessagesPerEntry { get; set; }
 
-        public void Log(ClsException pException, ClsLogging.enEntryTyp pEntryTyp, int pEventId)
+        public void Log(ClsException pException, ClsLogging.enEntryTyp pEntryTyp, int pEventId = 0)
         {
             if (LoggingInFile)
                 ClsLogFile.Write(pEntryTyp.ToString(), pException.Message, pException.Where);
@@ -52,12 +61,12 @@ namespace Evreria.Logging
 
     public class ClsLogManager2
     {
-        public void Log(ClsMessage pMessage, ClsLogging.enEntryTyp pEntryTyp)
+        public void Log(ClsMessage pMessage, ClsLogging.enEntryTyp pEntryTyp, int pEventId = 0)
         {
             ClsLogFile.Write(pEntryTyp.ToString(), pMessage.IdentifiedString.Text, pMessage.Where);
         }
 
-        public void Log(ClsException pException, ClsLogging.enEntryTyp pEntryTyp, int pEventId)
+        public void Log(ClsException pException, ClsLogging.enEntryTyp pEntryTyp, int pEventId = 0)
         {
             ClsLogFile.Write(pEntryTyp.ToString(), pException.Message, pException.Where);
         }

@@ -33,6 +33,21 @@ namespace Evreria.Unique
 
 namespace Evreria.Resources
 {
+    /// <summary>The framework's own messages.</summary>
+    public enum enResource
+    {
+        NullReference = 1,
+        NotificationResNotFound,
+        NULL_REFERENCE,
+        argument_empty,
+        file_xxx_doesnotexist,
+        ERR_IPS_FILENOTEXIST,
+        ERR_IPS_PARAMNULL,
+        ERR_SHOWMSG_DEFAULT,
+        OPERATION_FAILED,
+        INVALID_PARAMETER_VALUE,
+    }
+
     /// <summary>Reads message texts of one assembly and formats them with the caller's arguments.</summary>
     public class ClsResourceManager
     {
@@ -42,6 +57,14 @@ namespace Evreria.Resources
             { "NullReference", "Object reference \"{0}\" is not set." },
             { "UnhandledException", "An unhandled exception occurred." },
             { "NotificationResNotFound", "Resource \"{0}\" not found in \"{1}\"." },
+            { "NULL_REFERENCE", "Object reference \"{0}\" is not set." },
+            { "argument_empty", "Argument \"{0}\" is empty." },
+            { "file_xxx_doesnotexist", "File \"{0}\" does not exist." },
+            { "ERR_IPS_FILENOTEXIST", "File \"{0}\" does not exist." },
+            { "ERR_IPS_PARAMNULL", "Parameter \"{0}\" is not set." },
+            { "ERR_SHOWMSG_DEFAULT", "An error occurred: {0}" },
+            { "OPERATION_FAILED", "The operation failed." },
+            { "INVALID_PARAMETER_VALUE", "Invalid parameter value \"{0}\"." },
         };
 
         private readonly ResourceManager mResourceManager;
@@ -71,6 +94,13 @@ namespace Evreria.Resources
             if (text == null && !sFrameworkMessages.TryGetValue(pName, out text))
                 return new ClsIdentifiedString(Format(sFrameworkMessages["NotificationResNotFound"], new object[] { pName, BaseName }), 0, ResourceId);
             return new ClsIdentifiedString(Format(text, pArguments), 0, ResourceId);
+        }
+
+        /// <summary>One of the framework's own messages.</summary>
+        public ClsIdentifiedString GetMessage(enResource pResource, params object[] pArguments)
+        {
+            ClsIdentifiedString message = GetMessage(pResource.ToString(), pArguments);
+            return new ClsIdentifiedString(message.Text, (int)pResource, ResourceId);
         }
 
         private static string Format(string pText, object[] pArguments)
