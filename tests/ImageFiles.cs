@@ -111,10 +111,12 @@ namespace Evreria.Tests
             public int DarkPixels;
         }
 
-        public static List<TiffPage> ReadTiff(string pPath)
+        public static List<TiffPage> ReadTiff(string pPath) { return ReadTiffBytes(File.ReadAllBytes(pPath)); }
+
+        public static List<TiffPage> ReadTiffBytes(byte[] pBytes)
         {
             List<TiffPage> pages = new List<TiffPage>();
-            using (BitMiracle.LibTiff.Classic.Tiff tiff = BitMiracle.LibTiff.Classic.Tiff.Open(pPath, "r"))
+            using (BitMiracle.LibTiff.Classic.Tiff tiff = BitMiracle.LibTiff.Classic.Tiff.ClientOpen("in", "r", new MemoryStream(pBytes), new TiffStream()))
             {
                 do
                 {
