@@ -181,7 +181,7 @@ namespace Evreria.IPSLib
 	                                break;
 	                            default:
 	                                throw new Evreria.Exceptions.ClsExplicitException(
-	                                   ClsIpsGlobal.Rm.GetMessage("UnknownSegmentation", pSegmentationBackgroud), lErrPos);
+	                                   ClsIpsGlobal.Rm.GetMessage("UnknownSegmantation", pSegmentationBackgroud), lErrPos);
 	                        }
 
 	                        lPDFDoc.SetRecodeProperty(RecodeProperty.PdfAJbig2Quality, cQualityLow);
@@ -200,7 +200,7 @@ namespace Evreria.IPSLib
 	                                break;
 	                            default:
 	                                throw new Evreria.Exceptions.ClsExplicitException(
-	                                    ClsIpsGlobal.Rm.GetMessage("UnkwownSegmentation", pSegmentationForeground), lErrPos);
+	                                    ClsIpsGlobal.Rm.GetMessage("UnknownSegmantation", pSegmentationForeground), lErrPos);
 	                        }
 
 	                        lPDFDoc.SetRecodeProperty(RecodeProperty.JpegBWQuality, cQualityLow);

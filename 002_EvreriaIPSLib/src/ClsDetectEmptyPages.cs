@@ -212,14 +212,14 @@ namespace Evreria.IPSLib
       catch (ClsException E)
       {
         throw new ClsException(E,
-                                 ClsIpsGlobal.Rm.GetMessage("MethedFailed", "Evreria.IPSLib.ClsDetectEmptyPages.PrepareImage"),
+                                 ClsIpsGlobal.Rm.GetMessage("MethodFailed", "Evreria.IPSLib.ClsDetectEmptyPages.PrepareImage"),
                                 strStep);
 
       }
       catch (Exception E)
       {
         throw new ClsException(E,
-                                 ClsIpsGlobal.Rm.GetMessage("MethedFailed", "Evreria.IPSLib.ClsDetectEmptyPages.PrepareImage"),
+                                 ClsIpsGlobal.Rm.GetMessage("MethodFailed", "Evreria.IPSLib.ClsDetectEmptyPages.PrepareImage"),
                                 strStep);
       }
     }
@@ -364,14 +364,14 @@ namespace Evreria.IPSLib
       catch (ClsException E)
       {
         throw new ClsException(E,
-                                 ClsIpsGlobal.Rm.GetMessage("MethedFailed", "Evreria.IPSLib.ClsDetectEmptyPages.PrepareImage"),
+                                 ClsIpsGlobal.Rm.GetMessage("MethodFailed", "Evreria.IPSLib.ClsDetectEmptyPages.PrepareImage"),
                                 strStep);
 
       }
       catch (Exception E)
       {
         throw new ClsException(E,
-                                 ClsIpsGlobal.Rm.GetMessage("MethedFailed", "Evreria.IPSLib.ClsDetectEmptyPages.PrepareImage"),
+                                 ClsIpsGlobal.Rm.GetMessage("MethodFailed", "Evreria.IPSLib.ClsDetectEmptyPages.PrepareImage"),
                                 strStep);
       }
     } 

@@ -130,7 +130,7 @@ namespace Evreria.IPSLib
                                 doc.SetCompressProperty(CompressProperty.COMPRESS_BACKGROUND_IMAGE_TYPE, (uint)(0));
                                 break;
                             default:
-                                throw new ClsExplicitException(ClsIpsGlobal.Rm.GetMessage("UnknownSegmentation", pSegmentationBackgroud), sMethod);
+                                throw new ClsExplicitException(ClsIpsGlobal.Rm.GetMessage("UnknownSegmantation", pSegmentationBackgroud), sMethod);
                         }
 
                         doc.SetCompressProperty(CompressProperty.COMPRESS_BACKGROUND_SUBSAMPLE, (uint)(3));
@@ -149,7 +149,7 @@ namespace Evreria.IPSLib
                                 doc.SetCompressProperty(CompressProperty.COMPRESS_FOREGROUND_IMAGE_TYPE, (uint)(0));
                                 break;
                             default:
-                                throw new ClsExplicitException(ClsIpsGlobal.Rm.GetMessage("UnknownSegmentation", pSegmentationForegrund), sMethod);
+                                throw new ClsExplicitException(ClsIpsGlobal.Rm.GetMessage("UnknownSegmantation", pSegmentationForegrund), sMethod);
                         }
                         doc.SetCompressProperty(CompressProperty.COMPRESS_FOREGROUND_SUBSAMPLE, (uint)(3));
                         doc.SetCompressProperty(CompressProperty.COMPRESS_FOREGROUND_JPEG_QUALITY, (uint)(60));

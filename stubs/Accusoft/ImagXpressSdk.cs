@@ -31,7 +31,7 @@ namespace Accusoft.ImagXpressSdk
         Deflate = 9,
     }
 
-    public enum ResizeType { Normal, Quality, Fast }
+    public enum ResizeType { Normal, Quality, Fast, Standard = Normal }
 
     public enum PaletteType { Optimized, Fixed, Gray }
 
@@ -39,9 +39,31 @@ namespace Accusoft.ImagXpressSdk
 
     public enum BinarizeMode { QuickText, moe }
 
-    public enum BinarizeBlur { None, Mild, Strong }
+    public enum BinarizeBlur { None, Mild, Strong, Off = None }
 
-    public enum SubSampling { Default, SubSampling111, SubSampling211, SubSampling411 }
+    public enum SubSampling { Default, SubSampling111, SubSampling211, SubSampling411, Subsample_1x1_1x1_1x1 = SubSampling111 }
+
+    public enum EnhancementDirection { AutoDirection, Horizontal, Vertical, Both }
+
+    /// <summary>Whether a merged image is cropped to the area or scaled to it.</summary>
+    public enum MergeSize { Crop, TargetImage }
+
+    public enum MergeStyle { Normal, And, Difference }
+
+    /// <summary>A rubber band drawn in a viewer; nothing shows one here, so it stays empty.</summary>
+    public class Rubberband
+    {
+        public RectangleF Dimensions { get; set; }
+    }
+
+    /// <summary>A viewer holding an image and its rubber band.</summary>
+    public class ImageXView : IDisposable
+    {
+        public ImageXView(ImagXpress pImagXpress) { Rubberband = new Rubberband(); }
+        public ImageX Image { get; set; }
+        public Rubberband Rubberband { get; private set; }
+        public void Dispose() { }
+    }
 
     public class ImagXpressException : Exception
     {
@@ -152,6 +174,11 @@ namespace Accusoft.ImagXpressSdk
         public ImageXData ImageXData { get; private set; }
         public Resolution Resolution { get { return ImageXData.Resolution; } }
 
+        /// <summary>The file the image was loaded from, empty for other sources.</summary>
+        public string Filename { get; internal set; } = "";
+
+        public GraphicsUnit ResolutionUnits() { return Resolution.Units; }
+
         private static Bitmap Blank(int pWidth, int pHeight, Color pColor)
         {
             Bitmap bitmap = new Bitmap(pWidth, pHeight, PixelFormat.Format32bppArgb);
@@ -167,7 +194,11 @@ namespace Accusoft.ImagXpressSdk
             if (!File.Exists(pFileName))
                 throw new ImagXpressException("File not found: " + pFileName);
             using (FileStream stream = File.OpenRead(pFileName))
-                return FromStream(pImagXpress, stream, pPageNumber);
+            {
+                ImageX image = FromStream(pImagXpress, stream, pPageNumber);
+                image.Filename = pFileName;
+                return image;
+            }
         }
 
         public static ImageX FromStream(ImagXpress pImagXpress, Stream pStream) { return FromStream(pImagXpress, pStream, 1); }
@@ -648,7 +679,7 @@ namespace Accusoft.ImagXpressSdk
     }
 
     /// <summary>Image processing on one image, in place.</summary>
-    public class Processor : IDisposable
+    public partial class Processor : IDisposable
     {
         public Processor(ImagXpress pImagXpress, ImageX pImage)
         {

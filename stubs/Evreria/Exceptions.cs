@@ -43,8 +43,13 @@ namespace Evreria.Exceptions
     public class ClsExplicitException : ClsException
     {
         /// <summary>Raises a caught exception again as an explicit one, with its message.</summary>
-        public ClsExplicitException(ClsException pInner)
-            : base(pInner, pInner.IdentifiedString, pInner.Where, pInner.Context)
+        public ClsExplicitException(Exception pInner)
+            : base(pInner)
+        {
+        }
+
+        public ClsExplicitException(Exception pInner, ClsIdentifiedString pMessage, string pWhere)
+            : base(pInner, pMessage, pWhere, null)
         {
         }
 
