@@ -157,7 +157,7 @@ namespace LuraTech.PDF
             {
                 byte[] g4 = G4.Encode(bitmap);
                 int w = bitmap.Width, h = bitmap.Height;
-                mPageWriters.Add(b => b.AddPage(width, height).AddCcittG4(g4, w, h, new PdfRectangle(0, 0, width, height), true));
+                mPageWriters.Add(b => b.AddPage(width, height).AddCcittG4(g4, w, h, new PdfRectangle(0, 0, width, height), false));
             }
             else
             {
@@ -245,8 +245,7 @@ namespace LuraTech.PDF
                 }
                 tiff.WriteDirectory();
             }
-            stream.Position = 0;
-            using (Tiff tiff = Tiff.ClientOpen("g4", "r", stream, new TiffStream()))
+            using (Tiff tiff = Tiff.ClientOpen("g4", "r", new MemoryStream(stream.ToArray()), new TiffStream()))
             {
                 int size = tiff.GetField(TiffTag.STRIPBYTECOUNTS)[0].ToIntArray()[0];
                 byte[] raw = new byte[size];
