@@ -138,7 +138,7 @@ namespace Evreria.IPSLib
                             // here on purpose.
                             _objImageProcessor.Binarize(_bm, pLowThreshold, pHighTrashhold, pGridAngle, pGridPitch, pEccentricity, pLceFactor, _binarizeBlur);
                         }
-                        catch (PegasusImaging.WinForms.ImagXpress9.ImagXpressException _e)
+                        catch (Accusoft.ImagXpressSdk.ImagXpressException _e)
                         {
                             // Format and compression are read before the objects are released so
                             // the error message can name the codec that could not be binarized.
@@ -210,7 +210,7 @@ namespace Evreria.IPSLib
                         LocalCurrentMethod = "Binarize";
                         _objImageProcessor.Binarize(_bm, pLowThreshold, pHighTrashhold, pGridAngle, pGridPitch, pEccentricity, pLceFactor, _binarizeBlur);
                     }
-                    catch (PegasusImaging.WinForms.ImagXpress9.ImagXpressException _e)
+                    catch (Accusoft.ImagXpressSdk.ImagXpressException _e)
                     {
                         string _Compression = "";
                         string _Format = "";
@@ -389,7 +389,7 @@ namespace Evreria.IPSLib
                         {
                             _objImageProcessor.Binarize(_bm, pLowThreshold, pHighTrashhold, pGridAngle, pGridPitch, pEccentricity, pLceFactor, _binarizeBlur);
                         }
-                        catch (PegasusImaging.WinForms.ImagXpress9.ImagXpressException _e)
+                        catch (Accusoft.ImagXpressSdk.ImagXpressException _e)
                         {
                             string _Compression = "";
                             string _Format = "";
@@ -465,7 +465,7 @@ namespace Evreria.IPSLib
                         LocalCurrentMethod = "Binarize";
                         _objImageProcessor.Binarize(_bm, pLowThreshold, pHighTrashhold, pGridAngle, pGridPitch, pEccentricity, pLceFactor, _binarizeBlur);
                     }
-                    catch (PegasusImaging.WinForms.ImagXpress9.ImagXpressException _e)
+                    catch (Accusoft.ImagXpressSdk.ImagXpressException _e)
                     {
                         string _Compression = "";
                         string _Format = "";

@@ -276,7 +276,7 @@ namespace Evreria.IPSLib
                             // Int32.MaxValue, so only two pad values ever reach the toolkit.
                             m_impro.DocumentDeskew(pMinimumAngle, pMinimumConfidence, pPadColor == System.Drawing.Color.Black ? 0 : Int32.MaxValue, pMaintainOriginalSize, pQuality);
                         }
-                        catch (PegasusImaging.WinForms.ImagXpress9.ImagXpressException e)
+                        catch (Accusoft.ImagXpressSdk.ImagXpressException e)
                         {
                             throw new ClsExplicitException(e, ClsIpsGlobal.Rm.GetMessage("DeskewOnBinaryFailed", pMediumStream, pMinimumAngle, pMinimumConfidence, pPadColor, pMaintainOriginalSize, pQuality), m_strStep);
                         }
@@ -439,7 +439,7 @@ namespace Evreria.IPSLib
                         break;
 
                     default:
-                        throw new ClsExplicitException(ClsIpsGlobal.GetMessage(enResource.WRONGIMAGEFORMAT, image.ImageXData.Format, "TIF, JPEG"), m_strStep);
+                        throw new ClsExplicitException(ClsIpsGlobal.GetMessage(enResource.WrongImageFormat, image.ImageXData.Format, "TIF, JPEG"), m_strStep);
                 }
 
                 m_strStep = "Image.Dispose";
@@ -691,7 +691,7 @@ namespace Evreria.IPSLib
                             // no other pad value is passed.
                             m_impro.DocumentDeskew(pMinimumAngle, pMinimumConfidence, pPadColor == System.Drawing.Color.Black ? 0 : Int32.MaxValue, pMaintainOriginalSize, pQuality);
                         }
-                        catch (PegasusImaging.WinForms.ImagXpress9.ImagXpressException e)
+                        catch (Accusoft.ImagXpressSdk.ImagXpressException e)
                         {
                             throw new ClsExplicitException(e, ClsIpsGlobal.Rm.GetMessage("DeskewOnBinaryFailed", pTiffFileName, pMinimumAngle, pMinimumConfidence, pPadColor, pMaintainOriginalSize, pQuality), m_strStep);
                         }
@@ -851,7 +851,7 @@ namespace Evreria.IPSLib
                         break;
 
                     default:
-                        throw new ClsExplicitException(ClsIpsGlobal.GetMessage(enResource.WRONGIMAGEFORMAT, image.ImageXData.Format, "TIF, JPEG"), m_strStep);
+                        throw new ClsExplicitException(ClsIpsGlobal.GetMessage(enResource.WrongImageFormat, image.ImageXData.Format, "TIF, JPEG"), m_strStep);
                 }
 
                 image.Dispose();

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 
 using Evreria.Exceptions;
-using Evreria.Images;
 using Evreria.ServiceLogging;
 using Evreria.Messages;
 

@@ -6,11 +6,9 @@ using Evreria.Exceptions;
 using Evreria.Messages;
 using System.Drawing;
 using Accusoft.ImagXpressSdk;
-using PegasusImaging.WinForms.OcrXpress2;
 using Evreria.Logging;
 using LuraTech.PDF;
 using System.IO;
-using RecoStar;
 
 namespace Evreria.IPSLib
 {
@@ -105,9 +103,9 @@ namespace Evreria.IPSLib
                             vpProcessor1.Rotate(pRotationAngle);
                         }
 
-                        catch (PegasusImaging.WinForms.ImagXpress9.ImagXpressException ex)
+                        catch (Accusoft.ImagXpressSdk.ImagXpressException ex)
                         {
-                            throw new ClsExplicitException(ex, ClsIpsGlobal.GetMessage(enResource.IpsLib_005, new object[] {pMediumStream,  pRotationAngle }), vcsMethodName);
+                            throw new ClsExplicitException(ex, ClsIpsGlobal.GetMessage(enResource.RotationFailed, new object[] {pMediumStream,  pRotationAngle }), vcsMethodName);
                         }
                     }
                     catch (ClsExplicitException ex)
@@ -116,7 +114,7 @@ namespace Evreria.IPSLib
                     }
                     catch (Exception ex)
                     {
-                        throw new ClsExplicitException(ex, ClsIpsGlobal.GetMessage(enResource.IpsLib_005, new object[] { pMediumStream, pRotationAngle }), vcsMethodName);
+                        throw new ClsExplicitException(ex, ClsIpsGlobal.GetMessage(enResource.RotationFailed, new object[] { pMediumStream, pRotationAngle }), vcsMethodName);
                     }
                     #endregion
 
@@ -233,9 +231,9 @@ namespace Evreria.IPSLib
                             // a stream or a file is used.
                             vpProcessor1.Rotate(pRotationAngle);
                         }
-                        catch (PegasusImaging.WinForms.ImagXpress9.ImagXpressException ex)
+                        catch (Accusoft.ImagXpressSdk.ImagXpressException ex)
                         {
-                            throw new ClsExplicitException(ex, ClsIpsGlobal.GetMessage(enResource.IpsLib_005, new object[] { pMediumStream, pRotationAngle }), vcsMethodName);
+                            throw new ClsExplicitException(ex, ClsIpsGlobal.GetMessage(enResource.RotationFailed, new object[] { pMediumStream, pRotationAngle }), vcsMethodName);
                         }
                     }
                     catch (ClsExplicitException ex)
@@ -244,7 +242,7 @@ namespace Evreria.IPSLib
                     }
                     catch (Exception ex)
                     {
-                        throw new ClsExplicitException(ex, ClsIpsGlobal.GetMessage(enResource.IpsLib_005, new object[] { pMediumStream, pRotationAngle }), vcsMethodName);
+                        throw new ClsExplicitException(ex, ClsIpsGlobal.GetMessage(enResource.RotationFailed, new object[] { pMediumStream, pRotationAngle }), vcsMethodName);
                     }
                     #endregion
 
@@ -772,9 +770,9 @@ namespace Evreria.IPSLib
                             vpProcessor1.Rotate(pRotationAngle * -1);
                         }
 
-                        catch (PegasusImaging.WinForms.ImagXpress9.ImagXpressException ex)
+                        catch (Accusoft.ImagXpressSdk.ImagXpressException ex)
                         {
-                            throw new ClsExplicitException(ex, ClsIpsGlobal.GetMessage(enResource.IpsLib_005, new object[] { pFileName, pRotationAngle }), vcsMethodName);
+                            throw new ClsExplicitException(ex, ClsIpsGlobal.GetMessage(enResource.RotationFailed, new object[] { pFileName, pRotationAngle }), vcsMethodName);
                         }
 
                     }
@@ -784,7 +782,7 @@ namespace Evreria.IPSLib
                     }
                     catch (Exception ex)
                     {
-                        throw new ClsExplicitException(ex, ClsIpsGlobal.GetMessage(enResource.IpsLib_005, new object[] { pFileName, pRotationAngle }), vcsMethodName);
+                        throw new ClsExplicitException(ex, ClsIpsGlobal.GetMessage(enResource.RotationFailed, new object[] { pFileName, pRotationAngle }), vcsMethodName);
                     }
                     #endregion
 
@@ -895,9 +893,9 @@ namespace Evreria.IPSLib
                             vpProcessor1.Rotate(pRotationAngle * -1);
                         }
 
-                        catch (PegasusImaging.WinForms.ImagXpress9.ImagXpressException ex)
+                        catch (Accusoft.ImagXpressSdk.ImagXpressException ex)
                         {
-                            throw new ClsExplicitException(ex, ClsIpsGlobal.GetMessage(enResource.IpsLib_005, new object[] { pFileName, pRotationAngle }), vcsMethodName);
+                            throw new ClsExplicitException(ex, ClsIpsGlobal.GetMessage(enResource.RotationFailed, new object[] { pFileName, pRotationAngle }), vcsMethodName);
                         }
 
                     }
@@ -907,7 +905,7 @@ namespace Evreria.IPSLib
                     }
                     catch (Exception ex)
                     {
-                        throw new ClsExplicitException(ex, ClsIpsGlobal.GetMessage(enResource.IpsLib_005, new object[] { pFileName, pRotationAngle }), vcsMethodName);
+                        throw new ClsExplicitException(ex, ClsIpsGlobal.GetMessage(enResource.RotationFailed, new object[] { pFileName, pRotationAngle }), vcsMethodName);
                     }
                     #endregion
 

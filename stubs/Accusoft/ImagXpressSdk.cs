@@ -29,19 +29,24 @@ namespace Accusoft.ImagXpressSdk
         Group3_2d = 7, G3fax2D = Group3_2d,
         Group4 = 8, G4fax2D = Group4, CCITT4 = Group4, Group4Fax = Group4,
         Deflate = 9,
+        /// <summary>Chosen on save: G4 for bilevel pages, LZW for others.</summary>
+        Auto = 10, AUTO = Auto,
+        NONE = None,
     }
 
-    public enum ResizeType { Normal, Quality, Fast, Standard = Normal }
+    public enum DebugErrorLevel { None, LibErr, All }
+
+    public enum ResizeType { Normal, Quality, Fast, Standard = Normal, StandardResize = Normal }
 
     public enum PaletteType { Optimized, Fixed, Gray }
 
     public enum DitherType { None, FloydSteinberg, Halftone, Ordered }
 
-    public enum BinarizeMode { QuickText, moe }
+    public enum BinarizeMode { QuickText, moe, PhotoHalftone }
 
-    public enum BinarizeBlur { None, Mild, Strong, Off = None }
+    public enum BinarizeBlur { None, Mild, Strong, Gaussian, Smart, Off = None }
 
-    public enum SubSampling { Default, SubSampling111, SubSampling211, SubSampling411, Subsample_1x1_1x1_1x1 = SubSampling111 }
+    public enum SubSampling { Default, SubSampling111, SubSampling211, SubSampling411, YOnly, Subsample_1x1_1x1_1x1 = SubSampling111, Ssf111 = SubSampling111 }
 
     public enum EnhancementDirection { AutoDirection, Horizontal, Vertical, Both }
 
@@ -65,6 +70,17 @@ namespace Accusoft.ImagXpressSdk
         public void Dispose() { }
     }
 
+    public enum DeskewType { Normal, AdjustSize, Preserve_Crop, Preserve_PicResize, Preserve_Resample, Preserve_Resize }
+
+    public enum CropType { Automatic = 0, Edges = 1, Black = 2, White = 3 }
+
+    /// <summary>An error of the processor with its number (1027: nothing could be cropped).</summary>
+    public class ProcessorException : Exception
+    {
+        public ProcessorException(int pNumber, string pMessage) : base(pMessage) { Number = pNumber; }
+        public int Number { get; private set; }
+    }
+
     public class ImagXpressException : Exception
     {
         public ImagXpressException(string pMessage) : base(pMessage) { }
@@ -82,6 +98,8 @@ namespace Accusoft.ImagXpressSdk
     {
         public ImagXpress() { Licensing = new Licensing(); }
         public Licensing Licensing { get; private set; }
+        public bool Debug { get; set; }
+        public DebugErrorLevel DebugErrorLevel { get; set; }
         public void Dispose() { }
     }
 
@@ -171,8 +189,48 @@ namespace Accusoft.ImagXpressSdk
         {
         }
 
+        /// <summary>An empty image, to be loaded later.</summary>
+        public ImageX(ImagXpress pImagXpress) : this(Blank(1, 1, Color.White), 24, 96, 96) { }
+
         public ImageXData ImageXData { get; private set; }
         public Resolution Resolution { get { return ImageXData.Resolution; } }
+
+        internal byte[] Source;
+        private int mPage = 1;
+
+        /// <summary>The number of pages of the file the image was loaded from.</summary>
+        public int PageCount { get { return Source != null && Detect(Source) == ImageXFormat.Tiff ? TiffCodec.ReadAll(Source).Count : 1; } }
+
+        /// <summary>The page shown (1-based); setting it loads that page of the source.</summary>
+        public int Page
+        {
+            get { return mPage; }
+            set
+            {
+                if (value == mPage) return;
+                ImageX page = TiffCodec.Read(Source, value);
+                Bitmap.Dispose();
+                Bitmap = page.Bitmap;
+                Bpp = page.Bpp;
+                ImageXData.Resolution.Dpi = page.Resolution.Dpi;
+                ImageXData.Compression = page.ImageXData.Compression;
+                mPage = value;
+            }
+        }
+
+        public ImageX Copy()
+        {
+            ImageX copy = new ImageX(new Bitmap(Bitmap), Bpp, Resolution.Dpi.Width, Resolution.Dpi.Height);
+            copy.ImageXData.Format = ImageXData.Format;
+            copy.ImageXData.Compression = ImageXData.Compression;
+            copy.Source = Source;
+            copy.Filename = Filename;
+            return copy;
+        }
+
+        /// <summary>The resolution in the current units.</summary>
+        public float HorizontalResolution() { return Resolution.Dimensions.Width; }
+        public float VerticalResolution() { return Resolution.Dimensions.Height; }
 
         /// <summary>The file the image was loaded from, empty for other sources.</summary>
         public string Filename { get; internal set; } = "";
@@ -211,7 +269,12 @@ namespace Accusoft.ImagXpressSdk
             byte[] bytes = data.ToArray();
             ImageXFormat format = Detect(bytes);
             if (format == ImageXFormat.Tiff)
-                return TiffCodec.Read(bytes, pPageNumber);
+            {
+                ImageX page = TiffCodec.Read(bytes, pPageNumber);
+                page.Source = bytes;
+                page.mPage = pPageNumber;
+                return page;
+            }
             if (format == ImageXFormat.Unknown || format == ImageXFormat.Pdf)
                 throw new ImagXpressException("Unsupported image format.");
             if (pPageNumber != 1)
@@ -536,6 +599,8 @@ namespace Accusoft.ImagXpressSdk
                 foreach (ImageX page in pPages)
                 {
                     Compression compression = pCompression == Compression.Unknown ? page.ImageXData.Compression : pCompression;
+                    if (compression == Compression.Auto)
+                        compression = page.Bpp == 1 ? Compression.Group4 : Compression.LZW;
                     int bpp = IsBilevel(compression) ? 1 : page.Bpp;
                     if (compression == Compression.JPEG && bpp < 8)
                         bpp = 8;
@@ -681,6 +746,8 @@ namespace Accusoft.ImagXpressSdk
     /// <summary>Image processing on one image, in place.</summary>
     public partial class Processor : IDisposable
     {
+        public Processor(ImagXpress pImagXpress) { }
+
         public Processor(ImagXpress pImagXpress, ImageX pImage)
         {
             Image = pImage;

@@ -22,7 +22,7 @@ namespace Evreria.Exceptions
         }
 
         public ClsException(Exception pInner, ClsIdentifiedString pMessage, string pWhere)
-            : this(pInner, pMessage, pWhere, null)
+            : this(pInner, pMessage, pWhere, (ClsEvreriaContext)null)
         {
         }
 
@@ -32,6 +32,18 @@ namespace Evreria.Exceptions
             IdentifiedString = pMessage;
             Where = pWhere;
             Context = pContext;
+        }
+
+        /// <summary>An exception raised where pClass.pWhere failed.</summary>
+        public ClsException(Exception pInner, ClsIdentifiedString pMessage, string pClass, string pWhere)
+            : this(pInner, pMessage, pClass + "." + pWhere, (ClsEvreriaContext)null)
+        {
+        }
+
+        /// <summary>An exception carrying a message.</summary>
+        public ClsException(Evreria.Messages.ClsMessage pMessage)
+            : this(null, pMessage.IdentifiedString, pMessage.Where, pMessage.Context)
+        {
         }
 
         public ClsIdentifiedString IdentifiedString { get; private set; }
@@ -49,17 +61,17 @@ namespace Evreria.Exceptions
         }
 
         public ClsExplicitException(Exception pInner, ClsIdentifiedString pMessage, string pWhere)
-            : base(pInner, pMessage, pWhere, null)
+            : base(pInner, pMessage, pWhere, (ClsEvreriaContext)null)
         {
         }
 
         public ClsExplicitException(ClsIdentifiedString pMessage, string pWhere)
-            : base(null, pMessage, pWhere, null)
+            : base(null, pMessage, pWhere, (ClsEvreriaContext)null)
         {
         }
 
         public ClsExplicitException(ClsIdentifiedString pMessage, string pWhere, ClsEvreriaContext pContext)
-            : base(null, pMessage, pWhere, pContext)
+            : base((Exception)null, pMessage, pWhere, pContext)
         {
         }
     }
