@@ -1,7 +1,6 @@
 namespace Evreria.IPSLib {
 	using System;
 
-	using Evreria.Configuration;
 	using Evreria.Exceptions;
 	using Evreria.Logging;
 	using Accusoft.ImagXpressSdk;

@@ -310,7 +310,7 @@ namespace Evreria.IPSLib
 
 
                     Accusoft.ImagXpressSdk.SaveOptions Options;
-                    Options = new SaveOptions();
+                    Options = new Accusoft.ImagXpressSdk.SaveOptions();
                     Options.Format = Accusoft.ImagXpressSdk.ImageXFormat.Jpeg;
                     Options.Jpeg.Chrominance = chrominance;
                     Options.Jpeg.Luminance = luminance;

@@ -4,13 +4,8 @@ using System.IO;
 
 using Accusoft.PdfXpressSdk;
 using Accusoft.ImagXpressSdk;
-using Accusoft.ImagXpressSdk.DocumentToTiff;
-using Accusoft.ImagXpressSdk.Utilities;
 
-using Evreria.WSUtilities;
-using Evreria.ApplicationResources;
 using Evreria.Exceptions;
-using Evreria.Security;
 using Evreria.Logging;
 using Evreria.Resources;
 using System.Drawing;
@@ -304,7 +299,7 @@ namespace Evreria.IPSLib
                 rdrOptions.ResolutionX = pDPI;
                 rdrOptions.ResolutionY = pDPI;
 
-                SaveOptions svOptions = new SaveOptions();
+                Accusoft.ImagXpressSdk.SaveOptions svOptions = new Accusoft.ImagXpressSdk.SaveOptions();
                 svOptions.Format = ImageXFormat.Tiff;
                 // Group 4 compression is meant for 1-bit black-and-white images, which gives the
                 // bilevel TIFF output.

@@ -14,7 +14,7 @@ using BitMiracle.LibTiff.Classic;
 
 namespace Accusoft.ImagXpressSdk
 {
-    public enum ImageXFormat { Unknown, Tiff, Jpeg, Bmp, Png, Gif, Pdf }
+    public enum ImageXFormat { Unknown, Tiff, Jpeg, Bmp, Png, Gif, Pdf, Jbig2 }
 
     /// <summary>Compression of a saved or loaded image; several spellings name one member.</summary>
     public enum Compression
@@ -27,7 +27,7 @@ namespace Accusoft.ImagXpressSdk
         RLE = 5, Rle = RLE,
         Group3_1d = 6, G3fax1D = Group3_1d,
         Group3_2d = 7, G3fax2D = Group3_2d,
-        Group4 = 8, G4fax2D = Group4, CCITT4 = Group4, Group4Fax = Group4,
+        Group4 = 8, G4fax2D = Group4, CCITT4 = Group4, Group4Fax = Group4, CcittFaxG4 = Group4,
         Deflate = 9,
         /// <summary>Chosen on save: G4 for bilevel pages, LZW for others.</summary>
         Auto = 10, AUTO = Auto,
@@ -38,13 +38,13 @@ namespace Accusoft.ImagXpressSdk
 
     public enum ResizeType { Normal, Quality, Fast, Standard = Normal, StandardResize = Normal }
 
-    public enum PaletteType { Optimized, Fixed, Gray }
+    public enum PaletteType { Optimized, Fixed, Gray, OptimizedPalette = Optimized }
 
-    public enum DitherType { None, FloydSteinberg, Halftone, Ordered }
+    public enum DitherType { None, FloydSteinberg, Halftone, Ordered, JarvisDitherErrorDiffusion = FloydSteinberg }
 
     public enum BinarizeMode { QuickText, moe, PhotoHalftone }
 
-    public enum BinarizeBlur { None, Mild, Strong, Gaussian, Smart, Off = None }
+    public enum BinarizeBlur { None, Mild, Strong, Gaussian, Smart, Off = None, NoBlur = None }
 
     public enum SubSampling { Default, SubSampling111, SubSampling211, SubSampling411, YOnly, Subsample_1x1_1x1_1x1 = SubSampling111, Ssf111 = SubSampling111 }
 
@@ -160,8 +160,22 @@ namespace Accusoft.ImagXpressSdk
         public Compression Compression { get; set; } = Compression.None;
     }
 
+    public class PdfOptions
+    {
+        public bool MultiPage { get; set; }
+        public Compression Compression { get; set; } = Compression.Unknown;
+    }
+
+    /// <summary>JBIG2 is not written here: such a save writes a G4 TIFF instead.</summary>
+    public class Jbig2Options
+    {
+        public int LoosenessCompression { get; set; }
+    }
+
     public class SaveOptions
     {
+        public PdfOptions Pdf { get; } = new PdfOptions();
+        public Jbig2Options Jbig2 { get; } = new Jbig2Options();
         public ImageXFormat Format { get; set; } = ImageXFormat.Tiff;
         public TiffOptions Tiff { get; } = new TiffOptions();
         public JpegOptions Jpeg { get; } = new JpegOptions();
@@ -345,7 +359,13 @@ namespace Accusoft.ImagXpressSdk
 
         public void Save(string pFileName, SaveOptions pOptions)
         {
-            bool append = pOptions.Format == ImageXFormat.Tiff && pOptions.Tiff.MultiPage && File.Exists(pFileName) && new FileInfo(pFileName).Length > 0;
+            bool exists = File.Exists(pFileName) && new FileInfo(pFileName).Length > 0;
+            if (pOptions.Format == ImageXFormat.Pdf)
+            {
+                File.WriteAllBytes(pFileName, PdfCodec.Write(this, pOptions.Pdf, pOptions.Pdf.MultiPage && exists ? File.ReadAllBytes(pFileName) : null));
+                return;
+            }
+            bool append = pOptions.Format == ImageXFormat.Tiff && pOptions.Tiff.MultiPage && exists;
             if (append)
             {
                 List<ImageX> pages = TiffCodec.ReadAll(File.ReadAllBytes(pFileName));
@@ -368,6 +388,12 @@ namespace Accusoft.ImagXpressSdk
                     break;
                 case ImageXFormat.Jpeg:
                     bytes = JpegCodec.Write(this, pOptions.Jpeg);
+                    break;
+                case ImageXFormat.Jbig2:
+                    bytes = TiffCodec.Write(new List<ImageX> { this }, Compression.Group4);
+                    break;
+                case ImageXFormat.Pdf:
+                    bytes = PdfCodec.Write(this, pOptions.Pdf, null);
                     break;
                 case ImageXFormat.Bmp:
                 case ImageXFormat.Png:

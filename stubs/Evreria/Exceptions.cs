@@ -34,6 +34,11 @@ namespace Evreria.Exceptions
             Context = pContext;
         }
 
+        public ClsException(Exception pInner, string pWhere)
+            : this(pInner, new ClsIdentifiedString(pInner.Message), pWhere, (ClsEvreriaContext)null)
+        {
+        }
+
         /// <summary>An exception raised where pClass.pWhere failed.</summary>
         public ClsException(Exception pInner, ClsIdentifiedString pMessage, string pClass, string pWhere)
             : this(pInner, pMessage, pClass + "." + pWhere, (ClsEvreriaContext)null)

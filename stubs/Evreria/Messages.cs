@@ -13,6 +13,12 @@ namespace Evreria.Messages
 
         public ClsMessage(ClsIdentifiedString pText, string pWhere) : this(pText, pWhere, null) { }
 
+        /// <summary>A plain text message with its number, raised at pWhere.</summary>
+        public ClsMessage(string pText, string pDetail, int pId, string pWhere)
+            : this(new ClsIdentifiedString(string.IsNullOrEmpty(pDetail) ? pText : pText + ": " + pDetail, pId, ""), pWhere, null)
+        {
+        }
+
         public ClsMessage(ClsIdentifiedString pText, string pWhere, ClsEvreriaContext pContext)
         {
             IdentifiedString = pText;
