@@ -166,12 +166,11 @@ namespace Evreria.IPSLib
         /// Fills the engine reference through the ref parameter. The return value is checked
         /// against 0 in InitRuntime.
         /// </summary>
-        [DllImport("FREngine.dll", EntryPoint = "GetEngineObject", CharSet = CharSet.Unicode)]
-        private static extern uint GetEngineObject(
+        private static uint GetEngineObject(
         string devSN, 
         string reserved1, 
         string reserved2, 
-        ref FREngine.IEngine engine);
+        ref FREngine.IEngine engine) { return FREngine.EngineLoader.GetEngineObject(devSN, reserved1, reserved2, ref engine); }
 
         #endregion
 

@@ -16,12 +16,11 @@ namespace Evreria.IPSLib
     /// </summary>
     public class ClsTiffToPDFBatch : IRecognizedPages
     {
-        [DllImport("C:\\Programme\\ABBYY FineReader Engine 8.0\\Bin\\FREngine.dll", CharSet = CharSet.Unicode)]
-        private static extern uint GetEngineObject(
+        private static uint GetEngineObject(
          string devSN,
          string reserved1,
          string reserved2,
-         ref IEngine engine);
+         ref IEngine engine) { return FREngine.EngineLoader.GetEngineObject(devSN, reserved1, reserved2, ref engine); }
 
         private IEngine mEngine = null;
 

@@ -53,8 +53,8 @@ namespace Evreria.IPSLib
         private bool mDetectOrientation = false;
 
         //Dll Function
-        [DllImport("FREngine.dll", CharSet = CharSet.Unicode)]
-        static extern UInt32 GetEngineObject(String devSN, String reserved1, String reserved2, ref IEngine engine);
+        static UInt32 GetEngineObject(String devSN, String reserved1, String reserved2, ref IEngine engine)
+        { return FREngine.EngineLoader.GetEngineObject(devSN, reserved1, reserved2, ref engine); }
 
 
         /// <summary>

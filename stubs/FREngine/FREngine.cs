@@ -7,7 +7,7 @@ namespace FREngine
     /// COM interop view of the engine object; only the members declared here are bound, each by its
     /// DispId, so changing an id or removing a member breaks the call on that slot.
     /// </summary>
-    [ComImport, Guid("80001000-0000-1056-976E-008048D53AE3"), CompilerGenerated, TypeIdentifier]
+    [ComImport, Guid("80001000-0000-1056-976E-008048D53AE3")]
     public interface IEngine
     {
         [DispId(8), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)][return: MarshalAs(UnmanagedType.Interface)]
@@ -69,7 +69,7 @@ namespace FREngine
     /// IUnknown-only interface, so calls bind by vtable order rather than by dispatch id;
     /// declaration order must match the native interface.
     /// </summary>
-    [ComImport, InterfaceType(ComInterfaceType.InterfaceIsIUnknown), Guid("80001048-0000-1056-976E-008048D53AE3"), CompilerGenerated, TypeIdentifier]
+    [ComImport, InterfaceType(ComInterfaceType.InterfaceIsIUnknown), Guid("80001048-0000-1056-976E-008048D53AE3")]
     public interface IRecognizedPages
     {
         int Count
@@ -90,9 +90,12 @@ namespace FREngine
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         void ReleasePage([In] int page);
+
+        [SpecialName, MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)][return: MarshalAs(UnmanagedType.Interface)]
+        Layout get_Layout([In] int page);
     }
 
-    [TypeIdentifier("80000000-0000-1056-976e-008048d53ae3", "FREngine.PDFExportModeEnum"), CompilerGenerated]
+
     public enum PDFExportModeEnum
     {
         PEM_TextOnly = 0,
