@@ -52,23 +52,7 @@ namespace Evreria.Tests
             }
         }
 
-        private static string Error(Action pAction)
-        {
-            Exception ex = Record.Exception(pAction);
-            Assert.IsAssignableFrom<ClsException>(ex);
-            string text = "";
-            for (; ex != null; ex = ex.InnerException) text += ex.Message + " | ";
-            return text;
-        }
 
-        private static MemoryStream Stream(string pFile)
-        {
-            MemoryStream stream = new MemoryStream();
-            byte[] bytes = System.IO.File.ReadAllBytes(pFile);
-            stream.Write(bytes, 0, bytes.Length);
-            stream.Position = 0;
-            return stream;
-        }
 
         [Fact]
         public void DeskewStraightensATextPage()
@@ -90,7 +74,7 @@ namespace Evreria.Tests
             Assert.InRange(TopBarAngle(typed), -0.5, 0.5);
             Assert.Equal(1, ImageFiles.ReadTiff(typed).Single().BitsPerPixel);
 
-            using (MemoryStream stream = Stream(skewed))
+            using (MemoryStream stream = ImageFiles.Stream(skewed))
             {
                 new ClsDeskew().Execute(stream, "preserve_crop", Color.White);
                 System.IO.File.WriteAllBytes(File("stream.tif"), stream.ToArray());
@@ -98,16 +82,16 @@ namespace Evreria.Tests
             Assert.InRange(TopBarAngle(File("stream.tif")), -0.5, 0.5);
             Assert.Equal(800, ImageFiles.ReadTiff(File("stream.tif")).Single().Width);
 
-            using (MemoryStream stream = Stream(skewed))
+            using (MemoryStream stream = ImageFiles.Stream(skewed))
             {
                 new ClsDeskew().DeskewBinaryImage(stream, 0.5, 0, Color.White, true, 80, out angle);
                 System.IO.File.WriteAllBytes(File("stream2.tif"), stream.ToArray());
             }
             Assert.InRange(TopBarAngle(File("stream2.tif")), -0.5, 0.5);
 
-            Assert.Contains("Unknown deskew type", Error(() => new ClsDeskew().Execute(File("typed.tif"), "sideways", Color.White)));
+            Assert.Contains("Unknown deskew type", ImageFiles.ErrorChain(() => new ClsDeskew().Execute(File("typed.tif"), "sideways", Color.White)));
             string jpeg = ImageFiles.Jpeg(File("page.jpg"), TextPage(3), 200);
-            Assert.Contains("Wrong image format", Error(() => new ClsDeskew().DeskewBinaryImage(jpeg, 0.5, 0, Color.White, true, 80, out angle)));
+            Assert.Contains("Wrong image format", ImageFiles.ErrorChain(() => new ClsDeskew().DeskewBinaryImage(jpeg, 0.5, 0, Color.White, true, 80, out angle)));
         }
 
         [Fact]
@@ -127,7 +111,7 @@ namespace Evreria.Tests
             Assert.Equal(400, quarter.Height);
             Assert.Equal(1600, quarter.DarkPixels);
 
-            using (MemoryStream stream = Stream(ImageFiles.Tiff(File("half.tif"), 200, true, marked)))
+            using (MemoryStream stream = ImageFiles.Stream(ImageFiles.Tiff(File("half.tif"), 200, true, marked)))
             {
                 new ClsRotate().Execute(stream, 180, Color.White);
                 System.IO.File.WriteAllBytes(File("half-out.tif"), stream.ToArray());
@@ -149,7 +133,7 @@ namespace Evreria.Tests
             string[] copies = new ClsRotate().Execute(ImageFiles.Tiff(File("copy.tif"), 200, true, marked), 2, 90, true, "copy", "TIFF", null, null);
             Assert.Equal(2, copies.Length);
             Assert.All(copies, c => Assert.True(System.IO.File.Exists(c)));
-            Assert.Contains("Rotation failed", Error(() => new ClsRotate().Execute(File("missing.tif"), 90, Color.White)));
+            Assert.Contains("Rotation failed", ImageFiles.ErrorChain(() => new ClsRotate().Execute(File("missing.tif"), 90, Color.White)));
         }
 
         [Fact]
@@ -172,7 +156,7 @@ namespace Evreria.Tests
                 Assert.Equal(1, result.BitsPerPixel);
                 Assert.InRange(result.DarkPixels, 7000, 9000);
             }
-            using (MemoryStream stream = Stream(File("QUICKTEXT.jpg")))
+            using (MemoryStream stream = ImageFiles.Stream(File("QUICKTEXT.jpg")))
             {
                 new ClsBinarize().ExecuteBinarize(stream, "QUICKTEXT", 140, 140, 0, 0, 0, 0, "GAUSSIAN");
                 using (Bitmap b = new Bitmap(stream))
@@ -193,7 +177,7 @@ namespace Evreria.Tests
             new ClsRemoveNoise().ExecuteDespeckle(despeckle, false);
             Assert.Equal(text, ImageFiles.ReadTiff(despeckle).Single().DarkPixels);
 
-            using (MemoryStream stream = Stream(ImageFiles.Tiff(File("doc.tif"), 200, true, page)))
+            using (MemoryStream stream = ImageFiles.Stream(ImageFiles.Tiff(File("doc.tif"), 200, true, page)))
             {
                 new ClsRemoveNoise().ExecuteDocumentDespeckle(stream, 3, 3, false);
                 Assert.Equal(text, ImageFiles.ReadTiffBytes(stream.ToArray()).Single().DarkPixels);
@@ -222,7 +206,7 @@ namespace Evreria.Tests
             Assert.False(exceeded);
             Assert.Equal(text, ImageFiles.ReadTiff(holes).Single().DarkPixels);
 
-            using (MemoryStream stream = Stream(ImageFiles.Tiff(File("limit.tif"), 200, true, page)))
+            using (MemoryStream stream = ImageFiles.Stream(ImageFiles.Tiff(File("limit.tif"), 200, true, page)))
             {
                 new ClsRemovePunchHoles().Execute(stream, "m", "d", true, true, true, true, true, 1, out exceeded, null);
                 Assert.True(exceeded);
@@ -250,7 +234,7 @@ namespace Evreria.Tests
             ImageFiles.TiffPage trimmed = ImageFiles.ReadTiff(auto).Single();
             Assert.Equal(500, trimmed.Width);
             Assert.Equal(420, trimmed.Height);
-            using (MemoryStream stream = Stream(ImageFiles.Tiff(File("auto2.tif"), 200, true, bordered)))
+            using (MemoryStream stream = ImageFiles.Stream(ImageFiles.Tiff(File("auto2.tif"), 200, true, bordered)))
             {
                 new ClsAutoCrop(null, null).Execute(stream, 2, 90, "m", "d");
                 Assert.Equal(500, ImageFiles.ReadTiffBytes(stream.ToArray()).Single().Width);

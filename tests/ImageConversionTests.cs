@@ -24,22 +24,7 @@ namespace Evreria.Tests
 
         private string ColourJpeg(int pDpi = 200) { return ImageFiles.Jpeg(File("colour.jpg"), ImageFiles.Page(400, 300), pDpi); }
 
-        private static MemoryStream Expandable(string pFile)
-        {
-            MemoryStream stream = new MemoryStream();
-            stream.Write(System.IO.File.ReadAllBytes(pFile), 0, (int)new FileInfo(pFile).Length);
-            stream.Position = 0;
-            return stream;
-        }
 
-        private static string ErrorChain(Action pAction)
-        {
-            Exception ex = Record.Exception(pAction);
-            Assert.IsAssignableFrom<ClsException>(ex);
-            string text = "";
-            for (; ex != null; ex = ex.InnerException) text += ex.Message + " | ";
-            return text;
-        }
 
         [Fact]
         public void ImageToolsAnswerFormatDpiAndPages()
@@ -121,7 +106,7 @@ namespace Evreria.Tests
                 Assert.Equal(400, page.Width);
             }
 
-            using (MemoryStream stream = Expandable(jpeg))
+            using (MemoryStream stream = ImageFiles.Stream(jpeg))
             {
                 new ClsConvertJPEGToTIFF().Execute(stream, true, 0, ClsConvertTools.BitPerPixel.Bpp2, ClsConvertTools.TiffCompression.Group4, mLog);
                 System.IO.File.WriteAllBytes(File("stream.tif"), stream.ToArray());
@@ -139,7 +124,7 @@ namespace Evreria.Tests
                 Assert.Equal(new Size(200, 150), bmp.Size);
                 Assert.Equal(System.Drawing.Imaging.PixelFormat.Format8bppIndexed, bmp.PixelFormat);
             }
-            using (MemoryStream stream = Expandable(jpeg))
+            using (MemoryStream stream = ImageFiles.Stream(jpeg))
             {
                 new ClsConvertJPEGToBMP().Execute(stream, true, 0, ClsConvertTools.BitPerPixel.Bpp24, ClsConvertTools.TiffCompression.Native, mLog);
                 Assert.Equal((byte)'B', stream.ToArray()[0]);
@@ -159,7 +144,7 @@ namespace Evreria.Tests
                 Assert.Equal(new Size(100, 100), jpeg.Size);
                 Assert.Equal(System.Drawing.Imaging.PixelFormat.Format8bppIndexed, jpeg.PixelFormat);
             }
-            using (MemoryStream stream = Expandable(tiff))
+            using (MemoryStream stream = ImageFiles.Stream(tiff))
             {
                 new ClsConvertTIFFToJPEG().Execute(stream, 20, 20, true, 0, false, false, ClsConvertTools.BitPerPixel.Bpp24, mLog);
                 using (Bitmap jpeg = new Bitmap(stream))
@@ -212,7 +197,7 @@ namespace Evreria.Tests
             new ClsScale().ExecuteJpegOutput(100, 100, tiff);
             using (Bitmap b = new Bitmap(tiff)) Assert.Equal(new Size(100, 50), b.Size);
 
-            using (MemoryStream stream = Expandable(ImageFiles.Tiff(File("s.tif"), 300, true, ImageFiles.Page(400, 200))))
+            using (MemoryStream stream = ImageFiles.Stream(ImageFiles.Tiff(File("s.tif"), 300, true, ImageFiles.Page(400, 200))))
             {
                 new ClsScale().Execute(25, stream, "m", "d");
                 Assert.Equal(100, ImageFiles.ReadTiffBytes(stream.ToArray()).Single().Width);
@@ -227,12 +212,12 @@ namespace Evreria.Tests
         public void ConversionErrorsEndInTheirOwnMessages()
         {
             string missing = File("missing.jpg");
-            Assert.Contains("File \"" + missing + "\" does not exist.", ErrorChain(() => new ClsConvertJPEGToTIFF().Execute(missing, File("x.tif"), true, 0, ClsConvertTools.BitPerPixel.Bpp2, ClsConvertTools.TiffCompression.Group4, mLog)));
-            Assert.Matches("Argument \"\\w+\" is empty\\.", ErrorChain(() => new ClsConvertJPEGToTIFF().Execute(ColourJpeg(), "", true, 0, ClsConvertTools.BitPerPixel.Bpp2, ClsConvertTools.TiffCompression.Group4, mLog)));
-            Assert.Contains("The file name is missing.", ErrorChain(() => ClsImageTools.IsTif("")));
-            Assert.Contains("File \"" + missing + "\" does not exist.", ErrorChain(() => new ClsConvertTXTToTIF().Execute(missing, File("t"), 210, 297, 100, 10f)));
-            Assert.Contains("Invalid parameter value \"150\".", ErrorChain(() => new ClsConvertTXTToTIF().Execute(ColourJpeg(), File("t"), 210, 297, 150, 10f)));
-            Assert.Contains("Image \"Tiff\" has format ", ErrorChain(() => new ClsConvertTIFFToMTIFF().Execute(new[] { ColourJpeg() }, File("m.tif"), "Doc")));
+            Assert.Contains("File \"" + missing + "\" does not exist.", ImageFiles.ErrorChain(() => new ClsConvertJPEGToTIFF().Execute(missing, File("x.tif"), true, 0, ClsConvertTools.BitPerPixel.Bpp2, ClsConvertTools.TiffCompression.Group4, mLog)));
+            Assert.Matches("Argument \"\\w+\" is empty\\.", ImageFiles.ErrorChain(() => new ClsConvertJPEGToTIFF().Execute(ColourJpeg(), "", true, 0, ClsConvertTools.BitPerPixel.Bpp2, ClsConvertTools.TiffCompression.Group4, mLog)));
+            Assert.Contains("The file name is missing.", ImageFiles.ErrorChain(() => ClsImageTools.IsTif("")));
+            Assert.Contains("File \"" + missing + "\" does not exist.", ImageFiles.ErrorChain(() => new ClsConvertTXTToTIF().Execute(missing, File("t"), 210, 297, 100, 10f)));
+            Assert.Contains("Invalid parameter value \"150\".", ImageFiles.ErrorChain(() => new ClsConvertTXTToTIF().Execute(ColourJpeg(), File("t"), 210, 297, 150, 10f)));
+            Assert.Contains("Image \"Tiff\" has format ", ImageFiles.ErrorChain(() => new ClsConvertTIFFToMTIFF().Execute(new[] { ColourJpeg() }, File("m.tif"), "Doc")));
         }
     }
 }

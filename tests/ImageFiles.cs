@@ -137,6 +137,26 @@ namespace Evreria.Tests
             return pages;
         }
 
+        /// <summary>The messages of the exception the action throws and of all its inner exceptions.</summary>
+        public static string ErrorChain(Action pAction)
+        {
+            Exception ex = Xunit.Record.Exception(pAction);
+            Xunit.Assert.IsAssignableFrom<Evreria.Exceptions.ClsException>(ex);
+            string text = "";
+            for (; ex != null; ex = ex.InnerException) text += ex.Message + " | ";
+            return text;
+        }
+
+        /// <summary>A growable memory stream holding the file, as a host hands a medium over.</summary>
+        public static MemoryStream Stream(string pFile)
+        {
+            MemoryStream stream = new MemoryStream();
+            byte[] bytes = File.ReadAllBytes(pFile);
+            stream.Write(bytes, 0, bytes.Length);
+            stream.Position = 0;
+            return stream;
+        }
+
         /// <summary>The JFIF density of a JPEG file.</summary>
         public static int JpegDpi(string pPath)
         {

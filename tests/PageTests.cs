@@ -34,14 +34,6 @@ namespace Evreria.Tests
             return page;
         }
 
-        private static string Error(Action pAction)
-        {
-            Exception ex = Record.Exception(pAction);
-            Assert.IsAssignableFrom<ClsException>(ex);
-            string text = "";
-            for (; ex != null; ex = ex.InnerException) text += ex.Message + " | ";
-            return text;
-        }
 
         [Fact]
         public void IsEmptyTellsBlankFromTextPages()
@@ -112,7 +104,7 @@ namespace Evreria.Tests
             string jpg = ImageFiles.Jpeg(File("p2.jpg"), ImageFiles.Page(300, 300), 100);
             string pdfA = File("out.pdf");
             ClsPage page = new ClsPage(mDir);
-            Assert.Contains("The LuraTech PDF licence was refused.", Error(() => page.ConvertTIFFsJPGsToPDF_A(new[] { g4, jpg }, pdfA, "jpeg", "jpeg", "fax_g4", 1, 2, 3, 4)));
+            Assert.Contains("The LuraTech PDF licence was refused.", ImageFiles.ErrorChain(() => page.ConvertTIFFsJPGsToPDF_A(new[] { g4, jpg }, pdfA, "jpeg", "jpeg", "fax_g4", 1, 2, 3, 4)));
             string source = File("source.pdf");
             using (PdfDocumentBuilder builder = new PdfDocumentBuilder())
             {
@@ -122,7 +114,7 @@ namespace Evreria.Tests
                 System.IO.File.WriteAllBytes(source, builder.Build());
             }
             ClsConvertPDFToPDF_A recoder = new ClsConvertPDFToPDF_A("1", "2", "3", "4");
-            Assert.Contains("The LuraTech PDF licence was refused.", Error(() => recoder.Execute(source, File("a.pdf"), "jpeg", "jpeg", "fax_g4", "m", "d")));
+            Assert.Contains("The LuraTech PDF licence was refused.", ImageFiles.ErrorChain(() => recoder.Execute(source, File("a.pdf"), "jpeg", "jpeg", "fax_g4", "m", "d")));
 
             PDFLicense.AcceptForTests = true;
             page.ConvertTIFFsJPGsToPDF_A(new[] { g4, jpg }, pdfA, "jpeg", "jpeg", "fax_g4", 1, 2, 3, 4);
@@ -148,12 +140,12 @@ namespace Evreria.Tests
                 Assert.True(pdf.TryGetXmpMetadata(out xmp));
             }
 
-            Assert.Contains("Unknown compression \"lzw\".", Error(() => page.ConvertTIFFsJPGsToPDF_A(new[] { g4 }, pdfA, "jpeg", "jpeg", "lzw", 1, 2, 3, 4)));
-            Assert.Contains("Unknown segmentation \"png\".", Error(() => page.ConvertTIFFsJPGsToPDF_A(new[] { g4 }, pdfA, "png", "jpeg", "fax_g4", 1, 2, 3, 4)));
-            Assert.Contains("Unknown segmentation \"png\".", Error(() => recoder.Execute(source, File("a.pdf"), "png", "jpeg", "fax_g4", "m", "d")));
-            Assert.Contains("\"pFileNames\"", Error(() => page.ConvertTIFFsJPGsToPDF_A(null, pdfA, "jpeg", "jpeg", "fax_g4", 1, 2, 3, 4)));
+            Assert.Contains("Unknown compression \"lzw\".", ImageFiles.ErrorChain(() => page.ConvertTIFFsJPGsToPDF_A(new[] { g4 }, pdfA, "jpeg", "jpeg", "lzw", 1, 2, 3, 4)));
+            Assert.Contains("Unknown segmentation \"png\".", ImageFiles.ErrorChain(() => page.ConvertTIFFsJPGsToPDF_A(new[] { g4 }, pdfA, "png", "jpeg", "fax_g4", 1, 2, 3, 4)));
+            Assert.Contains("Unknown segmentation \"png\".", ImageFiles.ErrorChain(() => recoder.Execute(source, File("a.pdf"), "png", "jpeg", "fax_g4", "m", "d")));
+            Assert.Contains("\"pFileNames\"", ImageFiles.ErrorChain(() => page.ConvertTIFFsJPGsToPDF_A(null, pdfA, "jpeg", "jpeg", "fax_g4", 1, 2, 3, 4)));
             System.IO.File.WriteAllBytes(File("empty.pdf"), new byte[0]);
-            Assert.Contains("File \"" + File("empty.pdf") + "\" is empty.", Error(() => recoder.Execute(File("empty.pdf"), File("a.pdf"), "jpeg", "jpeg", "fax_g4", "m", "d")));
+            Assert.Contains("File \"" + File("empty.pdf") + "\" is empty.", ImageFiles.ErrorChain(() => recoder.Execute(File("empty.pdf"), File("a.pdf"), "jpeg", "jpeg", "fax_g4", "m", "d")));
         }
 
         /// <summary>Renders the PDF with pdftoppm and returns the number of pages it wrote.</summary>
@@ -189,7 +181,7 @@ namespace Evreria.Tests
                     Assert.Equal(code.Value, result.Text);
                 }
             }
-            Assert.Contains("POSTNET", Error(() => new ClsAddBarcode().Execute(ImageFiles.Tiff(File("p.tif"), 200, true, ImageFiles.Page(400, 400)), "12345", "POSTNET", false, 10, 10, 100, 40, "left", "top", "m", "d")));
+            Assert.Contains("POSTNET", ImageFiles.ErrorChain(() => new ClsAddBarcode().Execute(ImageFiles.Tiff(File("p.tif"), 200, true, ImageFiles.Page(400, 400)), "12345", "POSTNET", false, 10, 10, 100, 40, "left", "top", "m", "d")));
         }
     }
 }

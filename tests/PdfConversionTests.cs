@@ -39,14 +39,6 @@ namespace Evreria.Tests
             return File("three.pdf");
         }
 
-        private static string Error(Action pAction)
-        {
-            Exception ex = Record.Exception(pAction);
-            Assert.IsAssignableFrom<ClsException>(ex);
-            string text = "";
-            for (; ex != null; ex = ex.InnerException) text += ex.Message + " | ";
-            return text;
-        }
 
         private int Render(string pPdf)
         {
@@ -111,7 +103,7 @@ namespace Evreria.Tests
 
             ClsConvertPDFToTIF toTif = new ClsConvertPDFToTIF();
             toTif.Init();
-            Assert.Contains("Invalid DPI: 100.", Error(() => toTif.Execute(pdf, mDir, "scan.pdf", "doc", 100)));
+            Assert.Contains("Invalid DPI: 100.", ImageFiles.ErrorChain(() => toTif.Execute(pdf, mDir, "scan.pdf", "doc", 100)));
             string[] tiffs = toTif.Execute(pdf, mDir, "scan.pdf", "doc", 200);
             toTif.Dispose();
             Assert.Equal(3, tiffs.Length);
@@ -135,7 +127,7 @@ namespace Evreria.Tests
                 AssertPdfA(document);
             }
             Assert.Equal(3, Render(File("a.pdf")));
-            Assert.Contains("Unknown compression \"LZW\".", Error(() => toPdfA.Execute(pdf, File("b.pdf"), "LZW", "m", "d", 100)));
+            Assert.Contains("Unknown compression \"LZW\".", ImageFiles.ErrorChain(() => toPdfA.Execute(pdf, File("b.pdf"), "LZW", "m", "d", 100)));
             toPdfA.Dispose();
 
             string[] images = { ImageFiles.Tiff(File("1.tif"), 200, true, ImageFiles.Page(400, 600, false)), ImageFiles.Jpeg(File("2.jpg"), ImageFiles.Page(300, 300), 100) };
@@ -156,12 +148,12 @@ namespace Evreria.Tests
         {
             ClsConvertPDFToJPEG toJpeg = new ClsConvertPDFToJPEG();
             toJpeg.Init();
-            Assert.Contains(File("missing.pdf"), Error(() => toJpeg.Execute(File("missing.pdf"), mDir, "m.pdf", "d", 20, 20, 72, ClsConvertTools.BitPerPixel.Bpp24, null)));
-            Assert.Contains("pPDFFileName", Error(() => toJpeg.Execute("", mDir, "m.pdf", "d", 20, 20, 72, ClsConvertTools.BitPerPixel.Bpp24, null)));
+            Assert.Contains(File("missing.pdf"), ImageFiles.ErrorChain(() => toJpeg.Execute(File("missing.pdf"), mDir, "m.pdf", "d", 20, 20, 72, ClsConvertTools.BitPerPixel.Bpp24, null)));
+            Assert.Contains("pPDFFileName", ImageFiles.ErrorChain(() => toJpeg.Execute("", mDir, "m.pdf", "d", 20, 20, 72, ClsConvertTools.BitPerPixel.Bpp24, null)));
             System.IO.File.WriteAllText(File("broken.pdf"), "this is not a PDF");
-            Assert.Contains("Convert PDF to TIF failed", Error(() => toJpeg.Execute(File("broken.pdf"), mDir, "m.pdf", "d", 20, 20, 72, ClsConvertTools.BitPerPixel.Bpp24, null)));
+            Assert.Contains("Convert PDF to TIF failed", ImageFiles.ErrorChain(() => toJpeg.Execute(File("broken.pdf"), mDir, "m.pdf", "d", 20, 20, 72, ClsConvertTools.BitPerPixel.Bpp24, null)));
             toJpeg.Dispose();
-            Assert.Contains("pPdfFile", Error(() => new ClsConvertJPGToPDF().Execute(File("x.jpg"), null, "m", "d")));
+            Assert.Contains("pPdfFile", ImageFiles.ErrorChain(() => new ClsConvertJPGToPDF().Execute(File("x.jpg"), null, "m", "d")));
         }
     }
 }
