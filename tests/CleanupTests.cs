@@ -188,6 +188,14 @@ namespace Evreria.Tests
             var pages = ImageFiles.ReadTiff(multi);
             Assert.Equal(3, pages.Count);
             Assert.All(pages, p => Assert.InRange(p.DarkPixels, text * 9 / 10, text));
+
+            using (MemoryStream stream = ImageFiles.Stream(ImageFiles.Tiff(File("multi2.tif"), 200, true, page, TextPage(0))))
+            {
+                new ClsRemoveNoise().ExecuteMedian(stream, true);
+                var streamed = ImageFiles.ReadTiffBytes(stream.ToArray());
+                Assert.Equal(2, streamed.Count);
+                Assert.All(streamed, p => Assert.InRange(p.DarkPixels, text * 9 / 10, text));
+            }
         }
 
         [Fact]

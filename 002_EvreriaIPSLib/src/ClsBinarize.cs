@@ -121,6 +121,7 @@ namespace Evreria.IPSLib
                     LocalCurrentMethod = "WorkOnMultitiff";
                     // ImagXpress pages are numbered from 1, so the loop runs 1..PageCount
                     // inclusive; a 3-page TIFF gives j = 1, 2, 3.
+                    pMediumStream.SetLength(0); // every page is appended to the emptied stream
                     for (int j = 1; j <= _objImageX.PageCount; j++)
                     {
                         LocalCurrentMethod = "WorkOnMultitiffNumber:" + j.ToString();

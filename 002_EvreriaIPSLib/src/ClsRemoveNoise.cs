@@ -75,14 +75,16 @@ namespace Evreria.IPSLib
                     saveOptions.Tiff.Compression = iXContents.ImageXData.Compression;
                     // Each page is written alone. The format and compression are taken from the
                     // loaded image so the output keeps the encoding of the input.
-                    saveOptions.Tiff.MultiPage = false;
+                    saveOptions.Tiff.MultiPage = true;
 
                     //get the number of pages
+                    pMediumStream.Seek(0, System.IO.SeekOrigin.Begin); // the load left the stream at its end
                     iCount = ClsImageTools.GetNumberOfPages(iX, pMediumStream);
 
                     strTrace = "WorkOnMultitiff";
                     // Pages are numbered from 1, so the loop runs from 1 through the count,
                     // inclusive.
+                    pMediumStream.SetLength(0); // every page is appended to the emptied stream
                     for (iLoop = 1; iLoop <= iCount; iLoop++)
                     {
                         strTrace = "WorkOnMultitiffNumber:" + iLoop.ToString();
@@ -208,14 +210,16 @@ namespace Evreria.IPSLib
                     saveOptions.Tiff.Compression = iXContents.ImageXData.Compression;
                     // A single-page save keeps the format and compression of the source and is
                     // reused for every page in the loop.
-                    saveOptions.Tiff.MultiPage = false;
+                    saveOptions.Tiff.MultiPage = true;
 
                     //get the number of pages
+                    pMediumStream.Seek(0, System.IO.SeekOrigin.Begin); // the load left the stream at its end
                     iCount = ClsImageTools.GetNumberOfPages(iX, pMediumStream);
 
                     strTrace = "WorkOnMultitiff";
                     // Pages are 1-based, so the loop runs from 1 through iCount, inclusive. When
                     // the count is 0 the loop body never runs.
+                    pMediumStream.SetLength(0); // every page is appended to the emptied stream
                     for (iLoop = 1; iLoop <= iCount; iLoop++)
                     {
                         strTrace = "WorkOnMultitiffNumber:" + iLoop.ToString();
@@ -329,12 +333,14 @@ namespace Evreria.IPSLib
                     saveOptions.Tiff.Compression = iXContents.ImageXData.Compression;
                     // The format and compression are copied from the source. Each page is saved as
                     // a single page.
-                    saveOptions.Tiff.MultiPage = false;
+                    saveOptions.Tiff.MultiPage = true;
 
                     //get the number of pages
+                    pMediumStream.Seek(0, System.IO.SeekOrigin.Begin); // the load left the stream at its end
                     iCount = ClsImageTools.GetNumberOfPages(iX, pMediumStream);
 
                     strTrace = "WorkOnMultitiff";
+                    pMediumStream.SetLength(0); // every page is appended to the emptied stream
                     for (iLoop = 1; iLoop <= iCount; iLoop++)
                     {
                         strTrace = "WorkOnMultitiffNumber:" + iLoop.ToString();

@@ -384,7 +384,17 @@ namespace Accusoft.ImagXpressSdk
             switch (pOptions.Format)
             {
                 case ImageXFormat.Tiff:
-                    bytes = TiffCodec.Write(new List<ImageX> { this }, pOptions.Tiff.Compression);
+                    List<ImageX> pages = new List<ImageX>();
+                    if (pOptions.Tiff.MultiPage && pStream.CanSeek && pStream.Length > 0)
+                    {
+                        // A multi-page save appends the page to the TIFF the stream holds.
+                        MemoryStream existing = new MemoryStream();
+                        pStream.Position = 0;
+                        pStream.CopyTo(existing);
+                        pages.AddRange(TiffCodec.ReadAll(existing.ToArray()));
+                    }
+                    pages.Add(this);
+                    bytes = TiffCodec.Write(pages, pages.Count > 1 ? Compression.Unknown : pOptions.Tiff.Compression);
                     break;
                 case ImageXFormat.Jpeg:
                     bytes = JpegCodec.Write(this, pOptions.Jpeg);
