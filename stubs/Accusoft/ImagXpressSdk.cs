@@ -213,7 +213,7 @@ namespace Accusoft.ImagXpressSdk
         private int mPage = 1;
 
         /// <summary>The number of pages of the file the image was loaded from.</summary>
-        public int PageCount { get { return Source != null && Detect(Source) == ImageXFormat.Tiff ? TiffCodec.ReadAll(Source).Count : 1; } }
+        public int PageCount { get { return Source != null && Detect(Source) == ImageXFormat.Tiff ? TiffCodec.PageCount(Source) : 1; } }
 
         /// <summary>The page shown (1-based); setting it loads that page of the source.</summary>
         public int Page
@@ -548,51 +548,69 @@ namespace Accusoft.ImagXpressSdk
     /// <summary>TIFF reading and writing through LibTiff.NET.</summary>
     internal static class TiffCodec
     {
-        public static ImageX Read(byte[] pBytes, int pPageNumber)
+        private static Tiff Open(byte[] pBytes)
         {
-            List<ImageX> pages = ReadAll(pBytes, pPageNumber);
-            if (pages.Count < pPageNumber)
-                throw new ImagXpressException("Page " + pPageNumber + " does not exist.");
-            return pages[pPageNumber - 1];
+            Tiff tiff = Tiff.ClientOpen("in", "r", new MemoryStream(pBytes), new TiffStream());
+            if (tiff == null)
+                throw new ImagXpressException("The TIFF cannot be read.");
+            return tiff;
         }
 
-        /// <summary>Pages of the TIFF up to pLastPage (all when 0).</summary>
-        public static List<ImageX> ReadAll(byte[] pBytes, int pLastPage = 0)
+        /// <summary>The number of pages, without decoding them.</summary>
+        public static int PageCount(byte[] pBytes)
+        {
+            using (Tiff tiff = Open(pBytes))
+                return tiff.NumberOfDirectories();
+        }
+
+        /// <summary>Page pPageNumber (1-based), decoded alone.</summary>
+        public static ImageX Read(byte[] pBytes, int pPageNumber)
+        {
+            using (Tiff tiff = Open(pBytes))
+            {
+                if (pPageNumber < 1 || pPageNumber > tiff.NumberOfDirectories() || !tiff.SetDirectory((short)(pPageNumber - 1)))
+                    throw new ImagXpressException("Page " + pPageNumber + " does not exist.");
+                return ReadPage(tiff);
+            }
+        }
+
+        /// <summary>All pages of the TIFF.</summary>
+        public static List<ImageX> ReadAll(byte[] pBytes)
         {
             List<ImageX> pages = new List<ImageX>();
-            using (Tiff tiff = Tiff.ClientOpen("in", "r", new MemoryStream(pBytes), new TiffStream()))
-            {
-                if (tiff == null)
-                    throw new ImagXpressException("The TIFF cannot be read.");
+            using (Tiff tiff = Open(pBytes))
                 do
-                {
-                    int width = tiff.GetField(TiffTag.IMAGEWIDTH)[0].ToInt();
-                    int height = tiff.GetField(TiffTag.IMAGELENGTH)[0].ToInt();
-                    int[] raster = new int[width * height];
-                    if (!tiff.ReadRGBAImageOriented(width, height, raster, Orientation.TOPLEFT))
-                        throw new ImagXpressException("The TIFF page cannot be decoded.");
-                    for (int i = 0; i < raster.Length; i++)
-                    {
-                        int abgr = raster[i];
-                        raster[i] = (abgr & unchecked((int)0xFF00FF00)) | ((abgr & 0xFF) << 16) | ((abgr >> 16) & 0xFF);
-                    }
-                    Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format32bppArgb);
-                    Pixels.Write(bitmap, raster);
-                    FieldValue[] bits = tiff.GetField(TiffTag.BITSPERSAMPLE);
-                    FieldValue[] samples = tiff.GetField(TiffTag.SAMPLESPERPIXEL);
-                    int bpp = (bits != null ? bits[0].ToInt() : 1) * (samples != null ? samples[0].ToInt() : 1);
-                    float dpiX = Float(tiff, TiffTag.XRESOLUTION), dpiY = Float(tiff, TiffTag.YRESOLUTION);
-                    FieldValue[] unit = tiff.GetField(TiffTag.RESOLUTIONUNIT);
-                    if (unit != null && (ResUnit)unit[0].ToInt() == ResUnit.CENTIMETER) { dpiX *= 2.54f; dpiY *= 2.54f; }
-                    ImageX image = new ImageX(bitmap, bpp > 24 ? 24 : bpp, dpiX, dpiY);
-                    image.ImageXData.Format = ImageXFormat.Tiff;
-                    FieldValue[] compression = tiff.GetField(TiffTag.COMPRESSION);
-                    image.ImageXData.Compression = FromTiff(compression != null ? (BitMiracle.LibTiff.Classic.Compression)compression[0].ToInt() : BitMiracle.LibTiff.Classic.Compression.NONE);
-                    pages.Add(image);
-                }
-                while ((pLastPage == 0 || pages.Count < pLastPage) && tiff.ReadDirectory());
-            }
+                    pages.Add(ReadPage(tiff));
+                while (tiff.ReadDirectory());
             return pages;
+        }
+
+        /// <summary>The page of the current directory.</summary>
+        private static ImageX ReadPage(Tiff pTiff)
+        {
+            int width = pTiff.GetField(TiffTag.IMAGEWIDTH)[0].ToInt();
+            int height = pTiff.GetField(TiffTag.IMAGELENGTH)[0].ToInt();
+            int[] raster = new int[width * height];
+            if (!pTiff.ReadRGBAImageOriented(width, height, raster, Orientation.TOPLEFT))
+                throw new ImagXpressException("The TIFF page cannot be decoded.");
+            for (int i = 0; i < raster.Length; i++)
+            {
+                int abgr = raster[i];
+                raster[i] = (abgr & unchecked((int)0xFF00FF00)) | ((abgr & 0xFF) << 16) | ((abgr >> 16) & 0xFF);
+            }
+            Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format32bppArgb);
+            Pixels.Write(bitmap, raster);
+            FieldValue[] bits = pTiff.GetField(TiffTag.BITSPERSAMPLE);
+            FieldValue[] samples = pTiff.GetField(TiffTag.SAMPLESPERPIXEL);
+            int bpp = (bits != null ? bits[0].ToInt() : 1) * (samples != null ? samples[0].ToInt() : 1);
+            float dpiX = Float(pTiff, TiffTag.XRESOLUTION), dpiY = Float(pTiff, TiffTag.YRESOLUTION);
+            FieldValue[] unit = pTiff.GetField(TiffTag.RESOLUTIONUNIT);
+            if (unit != null && (ResUnit)unit[0].ToInt() == ResUnit.CENTIMETER) { dpiX *= 2.54f; dpiY *= 2.54f; }
+            ImageX image = new ImageX(bitmap, bpp > 24 ? 24 : bpp, dpiX, dpiY);
+            image.ImageXData.Format = ImageXFormat.Tiff;
+            FieldValue[] compression = pTiff.GetField(TiffTag.COMPRESSION);
+            image.ImageXData.Compression = FromTiff(compression != null ? (BitMiracle.LibTiff.Classic.Compression)compression[0].ToInt() : BitMiracle.LibTiff.Classic.Compression.NONE);
+            return image;
         }
 
         private static float Float(Tiff pTiff, TiffTag pTag)
