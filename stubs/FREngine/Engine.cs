@@ -85,7 +85,7 @@ namespace FREngine
         }
 
         internal string FileName { get; private set; }
-        internal Bitmap Bitmap { get; private set; }
+        internal Bitmap Bitmap { get; set; }
         internal bool Bilevel { get; private set; }
         internal bool Modified { get; set; }
         public ImageInfo BlackWhiteImage { get; private set; }
@@ -404,30 +404,35 @@ namespace FREngine
             return new ImageDocument(FileName);
         }
 
-        /// <summary>Straightens the page file by the skew tesseract's deskewed output shows.</summary>
-        private static void Deskew(string pFileName)
+        /// <summary>
+        /// Straightens the page file by the median slope of its recognized lines of two or more
+        /// words; the file is rewritten only when the page is skewed by a tenth of a degree or more.
+        /// </summary>
+        private void Deskew(string pFileName)
         {
             ImageDocument page = new ImageDocument(pFileName);
-            string dir = TempDir();
-            try
+            Layout layout = new Layout();
+            AnalyzeAndRecognizePage(page, new PageProcessingParams(), layout);
+            List<double> slopes = layout.Words.GroupBy(w => w.Block * 1000000 + w.Line).Where(l => l.Count() > 1).Select(l =>
             {
-                string png = Path.Combine(dir, "page.png");
-                page.Bitmap.Save(png, ImageFormat.Png);
-                Tesseract("\"" + png + "\" \"" + Path.Combine(dir, "out") + "\" --psm 1 -c tessedit_write_images=true txt");
-                string deskewed = Path.Combine(dir, "tessinput.tif");
-                if (!File.Exists(deskewed))
-                    return;
-                using (Bitmap straight = new Bitmap(new MemoryStream(File.ReadAllBytes(deskewed))))
-                using (Bitmap copy = new Bitmap(straight))
-                {
-                    copy.SetResolution(page.Bitmap.HorizontalResolution, page.Bitmap.VerticalResolution);
-                    File.WriteAllBytes(pFileName, Tiffs.Write(copy, true));
-                }
-            }
-            finally
+                Word first = l.OrderBy(w => w.Box.X).First(), last = l.OrderBy(w => w.Box.X).Last();
+                return Math.Atan2(last.Box.Y + last.Box.Height / 2.0 - first.Box.Y - first.Box.Height / 2.0, last.Box.X - first.Box.X) * 180 / Math.PI;
+            }).OrderBy(a => a).ToList();
+            if (slopes.Count == 0 || Math.Abs(slopes[slopes.Count / 2]) < 0.1)
+                return;
+            Bitmap straight = new Bitmap(page.Bitmap.Width, page.Bitmap.Height, PixelFormat.Format32bppArgb);
+            straight.SetResolution(page.Bitmap.HorizontalResolution, page.Bitmap.VerticalResolution);
+            using (Graphics g = Graphics.FromImage(straight))
             {
-                Directory.Delete(dir, true);
+                g.Clear(Color.White);
+                g.TranslateTransform(straight.Width / 2f, straight.Height / 2f);
+                g.RotateTransform((float)-slopes[slopes.Count / 2]);
+                g.DrawImage(page.Bitmap, -straight.Width / 2f, -straight.Height / 2f, straight.Width, straight.Height);
             }
+            page.Bitmap.Dispose();
+            page.Bitmap = straight;
+            page.Modified = true;
+            page.SaveModified();
         }
 
         /// <summary>Turns the page upright when asked, then recognizes its words in the languages set.</summary>
