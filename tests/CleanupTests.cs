@@ -129,6 +129,23 @@ namespace Evreria.Tests
             ImageFiles.TiffPage turned = ImageFiles.ReadTiff(odd).Single();
             Assert.InRange(turned.Width, 444, 448);
             Assert.InRange(turned.Height, 372, 375);
+            string padded = ImageFiles.Tiff(File("padded.tif"), 200, true, marked);
+            new ClsRotate().Execute(padded, 30, Color.Black);
+            using (Accusoft.ImagXpressSdk.ImageX image = Accusoft.ImagXpressSdk.ImageX.FromFile(new Accusoft.ImagXpressSdk.ImagXpress(), padded))
+            using (Bitmap b = image.ToBitmap(true))
+                Assert.True(b.GetPixel(2, 2).GetBrightness() < 0.5f && b.GetPixel(b.Width - 3, b.Height - 3).GetBrightness() < 0.5f);
+
+            // JPEGs are turned in their file and stream forms and saved as readable JPEGs.
+            string jpeg = ImageFiles.Jpeg(File("page.jpg"), marked, 200);
+            new ClsRotate().Execute(jpeg, 90, Color.White);
+            using (Bitmap b = new Bitmap(jpeg))
+                Assert.Equal(new Size(200, 400), b.Size);
+            using (MemoryStream stream = ImageFiles.Stream(ImageFiles.Jpeg(File("stream.jpg"), marked, 200)))
+            {
+                new ClsRotate().Execute(stream, 180, Color.White, false);
+                using (Bitmap b = new Bitmap(stream))
+                    Assert.True(b.GetPixel(370, 170).GetBrightness() < 0.5f && b.GetPixel(30, 30).GetBrightness() > 0.5f);
+            }
 
             string[] copies = new ClsRotate().Execute(ImageFiles.Tiff(File("copy.tif"), 200, true, marked), 2, 90, true, "copy", "TIFF", null, null);
             Assert.Equal(2, copies.Length);

@@ -119,6 +119,7 @@ namespace Evreria.Tests
         {
             string jpeg = ColourJpeg(200);
             new ClsConvertJPEGToBMP().Execute(jpeg, File("out.bmp"), false, 100, ClsConvertTools.BitPerPixel.Bpp8, ClsConvertTools.TiffCompression.Native, mLog);
+            Assert.Equal(3937, BitConverter.ToInt32(System.IO.File.ReadAllBytes(File("out.bmp")), 38));
             using (Bitmap bmp = new Bitmap(File("out.bmp")))
             {
                 Assert.Equal(new Size(200, 150), bmp.Size);
@@ -182,6 +183,28 @@ namespace Evreria.Tests
                 Assert.Equal(TiffCompression.CCITTFAX4, page.Compression);
                 Assert.True(page.DarkPixels > 100);
             }
+
+            // A word longer than a line is split into one row per chunk, and the next line follows below.
+            System.IO.File.WriteAllLines(text, new[] { "FIRST LINE", new string('W', 140), "NEXT LINE" });
+            Assert.Equal(4, TextRows(new ClsConvertTXTToTIF().Execute(text, File("long"), 210, 297, 300, 10f).Single()));
+        }
+
+        /// <summary>The number of text rows (bands of rows holding ink) on the page.</summary>
+        private static int TextRows(string pTiff)
+        {
+            using (ImageX image = ImageX.FromFile(new ImagXpress(), pTiff))
+            using (Bitmap page = image.ToBitmap(true))
+            {
+                bool inRow = false;
+                int rows = 0;
+                for (int y = 0; y < page.Height; y++)
+                {
+                    bool ink = Enumerable.Range(0, page.Width).Any(x => page.GetPixel(x, y).GetBrightness() < 0.5f);
+                    if (ink && !inRow) rows++;
+                    inRow = ink;
+                }
+                return rows;
+            }
         }
 
         [Fact]
@@ -217,7 +240,7 @@ namespace Evreria.Tests
             Assert.Contains("The file name is missing.", ImageFiles.ErrorChain(() => ClsImageTools.IsTif("")));
             Assert.Contains("File \"" + missing + "\" does not exist.", ImageFiles.ErrorChain(() => new ClsConvertTXTToTIF().Execute(missing, File("t"), 210, 297, 100, 10f)));
             Assert.Contains("Invalid parameter value \"150\".", ImageFiles.ErrorChain(() => new ClsConvertTXTToTIF().Execute(ColourJpeg(), File("t"), 210, 297, 150, 10f)));
-            Assert.Contains("Image \"Tiff\" has format ", ImageFiles.ErrorChain(() => new ClsConvertTIFFToMTIFF().Execute(new[] { ColourJpeg() }, File("m.tif"), "Doc")));
+            Assert.Contains("Image has format Jpeg; Tiff was expected.", ImageFiles.ErrorChain(() => new ClsConvertTIFFToMTIFF().Execute(new[] { ColourJpeg() }, File("m.tif"), "Doc")));
         }
     }
 }

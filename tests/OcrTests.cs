@@ -86,8 +86,14 @@ namespace Evreria.Tests
                 Assert.Contains("pdfaid", xmp.GetXDocument().ToString());
             }
 
-            string german = ImageFiles.Tiff(File("german.tif"), 300, true, TextPage(German));
-            new ClsTiffToPDF().OCRImg(new[] { english, german }, File("both.pdf"));
+            // The German page leaves out the optional SamplesPerPixel tag (default 1), as some writers do.
+            byte[] tif = System.IO.File.ReadAllBytes(ImageFiles.Tiff(File("german.tif"), 300, true, TextPage(German)));
+            int ifd = BitConverter.ToInt32(tif, 4), count = BitConverter.ToUInt16(tif, ifd);
+            int entry = Enumerable.Range(0, count).Select(k => ifd + 2 + 12 * k).First(e => BitConverter.ToUInt16(tif, e) == 277);
+            Array.Copy(tif, entry + 12, tif, entry, ifd + 2 + 12 * count + 4 - entry - 12);
+            tif[ifd] = (byte)(count - 1);
+            System.IO.File.WriteAllBytes(File("german.tif"), tif);
+            new ClsTiffToPDF().OCRImg(new[] { english, File("german.tif") }, File("both.pdf"));
             Assert.True(WordsFound(PdfText(File("both.pdf"), 2), German) >= 6);
             english = ImageFiles.Tiff(File("english2.tif"), 300, true, TextPage(English));
             display = ImageFiles.Jpeg(File("display2.jpg"), TextPage(English), 150);

@@ -148,6 +148,16 @@ namespace Evreria.Tests
             Assert.Contains("File \"" + File("empty.pdf") + "\" is empty.", ImageFiles.ErrorChain(() => recoder.Execute(File("empty.pdf"), File("a.pdf"), "jpeg", "jpeg", "fax_g4", "m", "d")));
         }
 
+        /// <summary>The line of text tesseract reads on the picture.</summary>
+        private string Recognize(Bitmap pLine)
+        {
+            pLine.Save(File("line.png"), System.Drawing.Imaging.ImageFormat.Png);
+            Process ocr = Process.Start(new ProcessStartInfo("tesseract", "\"" + File("line.png") + "\" stdout --psm 7") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            string text = ocr.StandardOutput.ReadToEnd().Trim();
+            ocr.WaitForExit();
+            return text;
+        }
+
         /// <summary>Renders the PDF with pdftoppm and returns the number of pages it wrote.</summary>
         private int Render(string pPdf)
         {
@@ -169,18 +179,35 @@ namespace Evreria.Tests
         [Fact]
         public void BarcodesAreStampedAndReadBack()
         {
-            foreach (var code in new[] { new { Type = "CODE128", Value = "EVR-2026-42", Format = ZXing.BarcodeFormat.CODE_128 }, new { Type = "EAN13", Value = "4006381333931", Format = ZXing.BarcodeFormat.EAN_13 } })
+            var codes = new[]
             {
-                string page = ImageFiles.Tiff(File(code.Type + ".tif"), 200, false, ImageFiles.Page(800, 1000, false));
-                new ClsAddBarcode().Execute(page, code.Value, code.Type, true, 100, 50, 400, 120, "left", "top", "m", "d");
-                using (Accusoft.ImagXpressSdk.ImageX image = Accusoft.ImagXpressSdk.ImageX.FromFile(new Accusoft.ImagXpressSdk.ImagXpress(), page))
-                using (Bitmap stamped = image.ToBitmap(true))
+                new { Type = "CODE128", Value = "EVR-2026-42", Format = ZXing.BarcodeFormat.CODE_128, Width = 400, Height = 120 },
+                new { Type = "EAN13", Value = "4006381333931", Format = ZXing.BarcodeFormat.EAN_13, Width = 300, Height = 150 },
+                new { Type = "BAR39", Value = "IPS-39", Format = ZXing.BarcodeFormat.CODE_39, Width = 300, Height = 80 },
+            };
+            foreach (var kind in new[] { new { Name = "g4.tif", Bpp = 1 }, new { Name = "grey.tif", Bpp = 8 }, new { Name = "colour.tif", Bpp = 24 }, new { Name = "colour.jpg", Bpp = 24 } })
+                foreach (var code in codes)
                 {
-                    ZXing.Result result = new ZXing.BarcodeReader { Options = { PossibleFormats = new[] { code.Format }, TryHarder = true } }.Decode(stamped);
-                    Assert.NotNull(result);
-                    Assert.Equal(code.Value, result.Text);
+                    string page = File(code.Type + kind.Name);
+                    if (kind.Name.EndsWith(".jpg")) ImageFiles.Jpeg(page, ImageFiles.Page(800, 1000), 200);
+                    else ImageFiles.Tiff(page, 200, kind.Bpp == 1, ImageFiles.Page(800, 1000));
+                    if (kind.Bpp == 8)
+                        using (Accusoft.ImagXpressSdk.ImageX grey = Accusoft.ImagXpressSdk.ImageX.FromFile(new Accusoft.ImagXpressSdk.ImagXpress(), page))
+                        {
+                            new Accusoft.ImagXpressSdk.Processor(new Accusoft.ImagXpressSdk.ImagXpress(), grey).ColorDepth(8, Accusoft.ImagXpressSdk.PaletteType.Gray, Accusoft.ImagXpressSdk.DitherType.None);
+                            grey.Save(page);
+                        }
+                    new ClsAddBarcode().Execute(page, code.Value, code.Type, true, 100, 50, code.Width, code.Height, "left", "top", "m", "d");
+                    using (Accusoft.ImagXpressSdk.ImageX image = Accusoft.ImagXpressSdk.ImageX.FromFile(new Accusoft.ImagXpressSdk.ImagXpress(), page))
+                    using (Bitmap stamped = image.ToBitmap(true))
+                    {
+                        Assert.Equal(kind.Bpp, image.ImageXData.BitsPerPixel);
+                        ZXing.Result result = new ZXing.BarcodeReader { Options = { PossibleFormats = new[] { code.Format }, TryHarder = true } }.Decode(stamped);
+                        Assert.Equal(code.Value, result == null ? "nothing read on " + page : result.Text);
+                        if (code.Format == ZXing.BarcodeFormat.EAN_13)
+                            Assert.Equal("4 006381 333931", Recognize(stamped.Clone(new Rectangle(0, 150, stamped.Width, 48), stamped.PixelFormat)));
+                    }
                 }
-            }
             Assert.Contains("POSTNET", ImageFiles.ErrorChain(() => new ClsAddBarcode().Execute(ImageFiles.Tiff(File("p.tif"), 200, true, ImageFiles.Page(400, 400)), "12345", "POSTNET", false, 10, 10, 100, 40, "left", "top", "m", "d")));
         }
     }

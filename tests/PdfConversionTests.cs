@@ -141,6 +141,7 @@ namespace Evreria.Tests
                 AssertPdfA(document);
             }
             Assert.Equal(2, Render(File("images.pdf")));
+            Assert.Contains("Convert TIFF to PDF pegasus failed: " + File("gone.tif") + ".", ImageFiles.ErrorChain(() => imagesToPdfA.Execute(new[] { images[0], File("gone.tif") }, File("gone.pdf"))));
         }
 
         [Fact]

@@ -255,6 +255,7 @@ namespace Evreria.IPSLib
                     {
 
                         methodName = "AddImage pagenumber=" + i.ToString();
+                        fileName = fn;
 
                         // Add the image to the page
                         curDoc.AddImage(i, x, y, width, height, fitSetting, fn, 0);

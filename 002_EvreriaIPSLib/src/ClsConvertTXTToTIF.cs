@@ -308,10 +308,9 @@ namespace Evreria.IPSLib
                                                 }
                                                 proc_workstring = proc_workstring.Substring(endOfLineMaxChars);
                                             }
-                                            // While hard-splitting, the row position advances only
-                                            // when the counter equals the limit, so other chunks
-                                            // are drawn at the same y offset.
-                                            if (LimitLinesPerTiff == lineCounter)
+                                            // Each chunk gets its own row unless a new page has
+                                            // just started.
+                                            if (lineCounter > 0)
                                                 Vertikal = Vertikal + fontSize + 5 + vertShift;
                                         }
                                     }

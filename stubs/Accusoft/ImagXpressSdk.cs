@@ -433,7 +433,14 @@ namespace Accusoft.ImagXpressSdk
                         g.DrawImage(Bitmap, new Rectangle(0, 0, Bitmap.Width, Bitmap.Height));
                 bitmap.SetResolution(Resolution.Dpi.Width, Resolution.Dpi.Height);
                 bitmap.Save(stream, pFormat == ImageXFormat.Bmp ? ImageFormat.Bmp : pFormat == ImageXFormat.Png ? ImageFormat.Png : ImageFormat.Gif);
-                return stream.ToArray();
+                byte[] bytes = stream.ToArray();
+                if (pFormat == ImageXFormat.Bmp)
+                {
+                    // libgdiplus always writes 96 DPI: the header's pixels per metre get the image's resolution.
+                    BitConverter.GetBytes((int)Math.Round(Resolution.Dpi.Width / 0.0254)).CopyTo(bytes, 38);
+                    BitConverter.GetBytes((int)Math.Round(Resolution.Dpi.Height / 0.0254)).CopyTo(bytes, 42);
+                }
+                return bytes;
             }
         }
 
@@ -757,7 +764,7 @@ namespace Accusoft.ImagXpressSdk
     {
         public static byte[] Write(ImageX pImage, JpegOptions pOptions)
         {
-            bool gray = pOptions.Grayscale || pImage.Bpp < 24;
+            bool gray = pOptions.Grayscale || pImage.Bpp < 24 || pOptions.SubSampling == SubSampling.YOnly;
             int width = pImage.Bitmap.Width, height = pImage.Bitmap.Height;
             int[] pixels = Pixels.Read(pImage.Bitmap);
             MemoryStream stream = new MemoryStream();
@@ -773,9 +780,11 @@ namespace Accusoft.ImagXpressSdk
             cinfo.Density_unit = DensityUnit.DotsInch;
             cinfo.X_density = (short)Math.Round(pImage.Resolution.Dpi.Width);
             cinfo.Y_density = (short)Math.Round(pImage.Resolution.Dpi.Height);
-            if (!gray && pOptions.SubSampling != SubSampling.Default)
+            // YOnly keeps the luminance alone. LibJpeg.NET writes 1x1 and 2x2 sampling only (2x1 and
+            // 4x1 need DCT sizes it lacks), so 211 and 411 keep its default 2x2.
+            if (!gray && pOptions.SubSampling == SubSampling.SubSampling111)
             {
-                cinfo.Component_info[0].H_samp_factor = pOptions.SubSampling == SubSampling.SubSampling111 ? 1 : pOptions.SubSampling == SubSampling.SubSampling211 ? 2 : 4;
+                cinfo.Component_info[0].H_samp_factor = 1;
                 cinfo.Component_info[0].V_samp_factor = 1;
             }
             if (pOptions.Progressive)
@@ -817,7 +826,8 @@ namespace Accusoft.ImagXpressSdk
 
         /// <summary>
         /// Scales the image; with pMaintainAspectRatio it fits into the size keeping its proportions,
-        /// with pAntiAlias it is smoothed as by ResizeType.Quality.
+        /// with pAntiAlias it is smoothed as by ResizeType.Quality. Normal (Standard) enlarges by
+        /// repeating pixels, so sharp edges such as a barcode's bars stay sharp, and shrinks bilinearly.
         /// </summary>
         public void Resize(Size pSize, ResizeType pType, bool pMaintainAspectRatio, bool pAntiAlias)
         {
@@ -829,9 +839,20 @@ namespace Accusoft.ImagXpressSdk
             if (pAntiAlias)
                 pType = ResizeType.Quality;
             Bitmap resized = new Bitmap(pSize.Width, pSize.Height, PixelFormat.Format32bppArgb);
+            int width = Image.Bitmap.Width, height = Image.Bitmap.Height;
+            if (pType == ResizeType.Fast || (pType == ResizeType.Normal && pSize.Width >= width && pSize.Height >= height))
+            {
+                // Each pixel is the nearest source pixel (libgdiplus smooths even in NearestNeighbor mode).
+                int[] source = Pixels.Read(Image.Bitmap), pixels = new int[pSize.Width * pSize.Height];
+                for (int y = 0; y < pSize.Height; y++)
+                    for (int x = 0; x < pSize.Width; x++)
+                        pixels[y * pSize.Width + x] = source[(int)((long)y * height / pSize.Height) * width + (int)((long)x * width / pSize.Width)];
+                Pixels.Write(resized, pixels);
+            }
+            else
             using (Graphics g = Graphics.FromImage(resized))
             {
-                g.InterpolationMode = pType == ResizeType.Quality ? InterpolationMode.HighQualityBicubic : pType == ResizeType.Fast ? InterpolationMode.NearestNeighbor : InterpolationMode.Bilinear;
+                g.InterpolationMode = pType == ResizeType.Quality ? InterpolationMode.HighQualityBicubic : InterpolationMode.Bilinear;
                 g.PixelOffsetMode = PixelOffsetMode.HighQuality;
                 using (ImageAttributes attributes = new ImageAttributes())
                 {

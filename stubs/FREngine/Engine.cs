@@ -70,6 +70,15 @@ namespace FREngine
         {
             FileName = pFileName;
             byte[] bytes = File.ReadAllBytes(pFileName);
+            if (bytes.Length > 1 && (bytes[0] == 'I' && bytes[1] == 'I' || bytes[0] == 'M' && bytes[1] == 'M'))
+            {
+                // TIFFs are read with LibTiff.NET: System.Drawing does not read every valid TIFF.
+                bool bilevel;
+                using (Tiff tiff = Tiff.ClientOpen("in", "r", new MemoryStream(bytes), new TiffStream()))
+                    Bitmap = Tiffs.Page(tiff, out bilevel);
+                Bilevel = bilevel;
+            }
+            else
             using (Bitmap loaded = new Bitmap(new MemoryStream(bytes)))
             {
                 Bitmap = new Bitmap(loaded.Width, loaded.Height, PixelFormat.Format32bppArgb);
@@ -515,27 +524,34 @@ namespace FREngine
                 for (short i = 0; i < count; i++)
                 {
                     tiff.SetDirectory(i);
-                    int width = tiff.GetField(TiffTag.IMAGEWIDTH)[0].ToInt(), height = tiff.GetField(TiffTag.IMAGELENGTH)[0].ToInt();
-                    int[] raster = new int[width * height];
-                    tiff.ReadRGBAImageOriented(width, height, raster, Orientation.TOPLEFT);
-                    FieldValue[] bits = tiff.GetField(TiffTag.BITSPERSAMPLE);
-                    float dpi = tiff.GetField(TiffTag.XRESOLUTION) != null ? tiff.GetField(TiffTag.XRESOLUTION)[0].ToFloat() : 300;
-                    using (Bitmap page = new Bitmap(width, height, PixelFormat.Format32bppArgb))
-                    {
-                        BitmapData data = page.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
-                        for (int y = 0; y < height; y++)
-                            for (int x = 0; x < width; x++)
-                            {
-                                int abgr = raster[y * width + x];
-                                System.Runtime.InteropServices.Marshal.WriteInt32(data.Scan0 + y * data.Stride + x * 4, (abgr & unchecked((int)0xFF00FF00)) | ((abgr & 0xFF) << 16) | ((abgr >> 16) & 0xFF));
-                            }
-                        page.UnlockBits(data);
-                        page.SetResolution(dpi, dpi);
-                        pages.Add(Write(page, bits == null || bits[0].ToInt() == 1));
-                    }
+                    bool bilevel;
+                    using (Bitmap page = Page(tiff, out bilevel))
+                        pages.Add(Write(page, bilevel));
                 }
             }
             return pages;
+        }
+
+        /// <summary>The current page of the TIFF as a 32-bit bitmap with its DPI, and whether it is bilevel.</summary>
+        public static Bitmap Page(Tiff pTiff, out bool pBilevel)
+        {
+            int width = pTiff.GetField(TiffTag.IMAGEWIDTH)[0].ToInt(), height = pTiff.GetField(TiffTag.IMAGELENGTH)[0].ToInt();
+            int[] raster = new int[width * height];
+            pTiff.ReadRGBAImageOriented(width, height, raster, Orientation.TOPLEFT);
+            FieldValue[] bits = pTiff.GetField(TiffTag.BITSPERSAMPLE);
+            float dpi = pTiff.GetField(TiffTag.XRESOLUTION) != null ? pTiff.GetField(TiffTag.XRESOLUTION)[0].ToFloat() : 300;
+            Bitmap page = new Bitmap(width, height, PixelFormat.Format32bppArgb);
+            BitmapData data = page.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width; x++)
+                {
+                    int abgr = raster[y * width + x];
+                    System.Runtime.InteropServices.Marshal.WriteInt32(data.Scan0 + y * data.Stride + x * 4, (abgr & unchecked((int)0xFF00FF00)) | ((abgr & 0xFF) << 16) | ((abgr >> 16) & 0xFF));
+                }
+            page.UnlockBits(data);
+            page.SetResolution(dpi, dpi);
+            pBilevel = bits == null || bits[0].ToInt() == 1;
+            return page;
         }
 
         /// <summary>A one-page TIFF of the bitmap: bilevel G4, else 24-bit LZW; with its DPI.</summary>

@@ -44,21 +44,35 @@ namespace J4L.RBarcode
             }
         }
 
+        /// <summary>Modules of white kept on each side of the bars and caption.</summary>
+        private const int QuietZone = 10;
+
+        /// <summary>
+        /// Draws the barcode with wide margins, so that a caption wider than the bars (the EAN and
+        /// UPC digits outside the guards) is not cut, then trims it to the bars and caption with the
+        /// quiet zone on each side and scales it by Xsize.
+        /// </summary>
         private Bitmap Render()
         {
             BarcodeWriter writer = new BarcodeWriter
             {
                 Format = Format(BarType),
-                Options = new EncodingOptions { Height = BarHeight, Width = 1, Margin = 0, PureBarcode = !BarDrawText },
+                Options = new EncodingOptions { Height = BarHeight, Width = 1, Margin = 5 * QuietZone, PureBarcode = !BarDrawText },
             };
             Bitmap minimal = writer.Write(code);
+            int left = minimal.Width, right = 0;
+            for (int y = 0; y < minimal.Height; y++)
+                for (int x = 0; x < minimal.Width; x++)
+                    if (minimal.GetPixel(x, y).GetBrightness() < 0.5f) { left = Math.Min(left, x); right = Math.Max(right, x); }
+            left = Math.Max(0, left - QuietZone);
+            right = Math.Min(minimal.Width - 1, right + QuietZone);
             int scale = Math.Max(1, (int)Math.Round(Xsize));
-            Bitmap scaled = new Bitmap(minimal.Width * scale, minimal.Height, PixelFormat.Format32bppArgb);
+            Bitmap scaled = new Bitmap((right - left + 1) * scale, minimal.Height, PixelFormat.Format32bppArgb);
             using (Graphics g = Graphics.FromImage(scaled))
             {
                 g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor;
                 g.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.Half;
-                g.DrawImage(minimal, new Rectangle(0, 0, scaled.Width, scaled.Height));
+                g.DrawImage(minimal, new Rectangle(0, 0, scaled.Width, scaled.Height), new Rectangle(left, 0, right - left + 1, minimal.Height), GraphicsUnit.Pixel);
             }
             minimal.Dispose();
             return scaled;
@@ -75,6 +89,31 @@ namespace J4L.RBarcode
             }
         }
 
+        /// <summary>
+        /// The page as 8-bit grey levels with a palette of all 256 greys, so that a GIF keeps its
+        /// black and white exactly (System.Drawing's own GIF palette turns white into a light grey).
+        /// </summary>
+        private static Bitmap Gray(Bitmap pPage)
+        {
+            Bitmap gray = new Bitmap(pPage.Width, pPage.Height, PixelFormat.Format8bppIndexed);
+            ColorPalette palette = gray.Palette;
+            for (int i = 0; i < 256; i++) palette.Entries[i] = Color.FromArgb(i, i, i);
+            gray.Palette = palette;
+            BitmapData data = gray.LockBits(new Rectangle(0, 0, gray.Width, gray.Height), ImageLockMode.WriteOnly, PixelFormat.Format8bppIndexed);
+            byte[] row = new byte[data.Stride];
+            for (int y = 0; y < gray.Height; y++)
+            {
+                for (int x = 0; x < gray.Width; x++)
+                {
+                    Color c = pPage.GetPixel(x, y);
+                    row[x] = (byte)((c.R * 299 + c.G * 587 + c.B * 114) / 1000);
+                }
+                System.Runtime.InteropServices.Marshal.Copy(row, 0, data.Scan0 + y * data.Stride, row.Length);
+            }
+            gray.UnlockBits(data);
+            return gray;
+        }
+
         /// <summary>Writes the barcode with its margins to an image file (GIF, PNG, JPEG or BMP).</summary>
         public void saveToFile(string pFileName, string pFormat)
         {
@@ -88,7 +127,11 @@ namespace J4L.RBarcode
                 }
                 string format = pFormat.ToUpperInvariant();
                 using (System.IO.FileStream stream = System.IO.File.Create(pFileName))
-                    page.Save(stream, format == "GIF" ? ImageFormat.Gif : format == "PNG" ? ImageFormat.Png : format == "JPEG" || format == "JPG" ? ImageFormat.Jpeg : ImageFormat.Bmp);
+                    if (format == "GIF")
+                        using (Bitmap gray = Gray(page))
+                            gray.Save(stream, ImageFormat.Gif);
+                    else
+                        page.Save(stream, format == "PNG" ? ImageFormat.Png : format == "JPEG" || format == "JPG" ? ImageFormat.Jpeg : ImageFormat.Bmp);
             }
         }
     }
