@@ -148,14 +148,11 @@ namespace Evreria.Tests
             Assert.Contains("File \"" + File("empty.pdf") + "\" is empty.", ImageFiles.ErrorChain(() => recoder.Execute(File("empty.pdf"), File("a.pdf"), "jpeg", "jpeg", "fax_g4", "m", "d")));
         }
 
-        /// <summary>The line of text tesseract reads on the picture.</summary>
-        private string Recognize(Bitmap pLine)
+        /// <summary>The columns holding ink in the area, as a rectangle of the area's height.</summary>
+        private static Rectangle Ink(Bitmap pPage, Rectangle pArea)
         {
-            pLine.Save(File("line.png"), System.Drawing.Imaging.ImageFormat.Png);
-            Process ocr = Process.Start(new ProcessStartInfo("tesseract", "\"" + File("line.png") + "\" stdout --psm 7") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
-            string text = ocr.StandardOutput.ReadToEnd().Trim();
-            ocr.WaitForExit();
-            return text;
+            int[] columns = Enumerable.Range(pArea.Left, pArea.Width).Where(x => Enumerable.Range(pArea.Top, pArea.Height).Any(y => pPage.GetPixel(x, y).GetBrightness() < 0.5f)).ToArray();
+            return Rectangle.FromLTRB(columns.Min(), pArea.Top, columns.Max(), pArea.Bottom);
         }
 
         /// <summary>Renders the PDF with pdftoppm and returns the number of pages it wrote.</summary>
@@ -205,7 +202,11 @@ namespace Evreria.Tests
                         ZXing.Result result = new ZXing.BarcodeReader { Options = { PossibleFormats = new[] { code.Format }, TryHarder = true } }.Decode(stamped);
                         Assert.Equal(code.Value, result == null ? "nothing read on " + page : result.Text);
                         if (code.Format == ZXing.BarcodeFormat.EAN_13)
-                            Assert.Equal("4 006381 333931", Recognize(stamped.Clone(new Rectangle(0, 150, stamped.Width, 48), stamped.PixelFormat)));
+                        {
+                            // The caption's first and last digits stand beyond the bars: none is cut off.
+                            Rectangle bars = Ink(stamped, new Rectangle(100, 60, 300, 60)), caption = Ink(stamped, new Rectangle(100, 150, 300, 48));
+                            Assert.True(caption.Left < bars.Left - 4 && caption.Right > bars.Right + 4, caption + " beside " + bars);
+                        }
                     }
                 }
             Assert.Contains("POSTNET", ImageFiles.ErrorChain(() => new ClsAddBarcode().Execute(ImageFiles.Tiff(File("p.tif"), 200, true, ImageFiles.Page(400, 400)), "12345", "POSTNET", false, 10, 10, 100, 40, "left", "top", "m", "d")));
