@@ -70,7 +70,7 @@ namespace FREngine
         {
             FileName = pFileName;
             byte[] bytes = File.ReadAllBytes(pFileName);
-            if (bytes.Length > 1 && (bytes[0] == 'I' && bytes[1] == 'I' || bytes[0] == 'M' && bytes[1] == 'M'))
+            if (Tiffs.IsTiff(bytes))
             {
                 // TIFFs are read with LibTiff.NET: System.Drawing does not read every valid TIFF.
                 bool bilevel;
@@ -383,7 +383,7 @@ namespace FREngine
             StringsCollection result = new StringsCollection();
             byte[] bytes = File.ReadAllBytes(FileName);
             string name = Path.GetFileNameWithoutExtension(FileName);
-            if (bytes.Length > 1 && ((bytes[0] == 'I' && bytes[1] == 'I') || (bytes[0] == 'M' && bytes[1] == 'M')))
+            if (Tiffs.IsTiff(bytes))
             {
                 List<byte[]> pages = Tiffs.Split(bytes);
                 for (int i = 0; i < pages.Count; i++)
@@ -514,6 +514,12 @@ namespace FREngine
     /// <summary>TIFF page files through LibTiff.</summary>
     internal static class Tiffs
     {
+        /// <summary>Whether the bytes start as a TIFF does (either byte order).</summary>
+        public static bool IsTiff(byte[] pBytes)
+        {
+            return pBytes.Length > 1 && ((pBytes[0] == 'I' && pBytes[1] == 'I') || (pBytes[0] == 'M' && pBytes[1] == 'M'));
+        }
+
         /// <summary>Each page of a TIFF as a TIFF of its own, with its original data.</summary>
         public static List<byte[]> Split(byte[] pTiff)
         {
