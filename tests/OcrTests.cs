@@ -104,6 +104,16 @@ namespace Evreria.Tests
             ClsOcrOnTiffForXmlExport xml = new ClsOcrOnTiffForXmlExport { WriteCharAttributes = true };
             xml.InitRuntime();
             string xmlFile = xml.OCRImg(english);
+            // An A4 page with one short line has too little text to judge its orientation; it is recognized as it stands.
+            Bitmap line = new Bitmap(2480, 3508);
+            using (Graphics g = Graphics.FromImage(line))
+            using (Font font = new Font("DejaVu Sans", 40, GraphicsUnit.Pixel))
+            {
+                g.Clear(Color.White);
+                g.DrawString("DELIVERY 5521 Kiel", font, Brushes.Black, 200, 300);
+            }
+            string lineWords = string.Join(" ", XElement.Load(xml.OCRImg(ImageFiles.Tiff(File("line.tif"), 300, true, line))).Descendants("word").Select(w => (string)w.Attribute("text")));
+            Assert.Equal(3, WordsFound(lineWords, "DELIVERY 5521 Kiel"));
             xml.Dispose();
             XElement root = XElement.Load(xmlFile);
             string words = string.Join(" ", root.Descendants("word").Select(w => (string)w.Attribute("text")));

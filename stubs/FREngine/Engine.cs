@@ -455,7 +455,15 @@ namespace FREngine
                 if (processingParams.PageAnalysisParams != null && processingParams.PageAnalysisParams.DetectOrientation)
                 {
                     ImageDocument.Bitmap.Save(png, ImageFormat.Png);
-                    string osd = Tesseract("\"" + png + "\" - --psm 0 --dpi " + dpi);
+                    string osd;
+                    try
+                    {
+                        osd = Tesseract("\"" + png + "\" - --psm 0 --dpi " + dpi);
+                    }
+                    catch (InvalidOperationException ex) when (ex.Message.Contains("Too few characters"))
+                    {
+                        osd = ""; // too little text to judge the orientation: the page is left as it is
+                    }
                     string rotate = osd.Split('\n').Select(l => l.Trim()).FirstOrDefault(l => l.StartsWith("Rotate:"));
                     int degrees;
                     if (rotate != null && int.TryParse(rotate.Substring(7).Trim(), out degrees) && degrees % 360 != 0)
