@@ -287,7 +287,10 @@ namespace FREngine
                         page.SetTextRenderingMode(options.ExportMode == PDFExportModeEnum.PEM_TextOnly ? TextRenderingMode.Fill : TextRenderingMode.Neither);
                         foreach (Word word in layout.Words)
                         {
-                            double size = Math.Max(1, word.Box.Height * sy);
+                            // The size that makes the word's text as wide as its ink, so the words of a line read as one line.
+                            IReadOnlyList<UglyToad.PdfPig.Content.Letter> letters = page.MeasureText(word.Text, 10, new PdfPoint(0, 0), font);
+                            double measured = letters.Count > 0 ? letters[letters.Count - 1].EndBaseLine.X - letters[0].StartBaseLine.X : 0;
+                            double size = measured > 0 ? Math.Max(1, 10 * word.Box.Width * sx / measured) : Math.Max(1, word.Box.Height * sy);
                             page.AddText(word.Text, size, new PdfPoint(word.Box.X * sx, height - (word.Box.Y + word.Box.Height) * sy + size * 0.2), font);
                         }
                         page.SetTextRenderingMode(TextRenderingMode.Fill);
