@@ -43,8 +43,10 @@ namespace Evreria.Tests
             Assert.Equal("/data/new", feature.ParameterSet.ExportPath);
             Assert.True(feature.EnvironmentChanged);
 
+            feature.ParameterSetChanged = false;
             Find<CheckBox>(panel, "chkDeleteDir").Checked = false;
             Assert.False(feature.ParameterSet.DeleteExistingDir);
+            Assert.True(feature.EnvironmentChanged);
 
             feature.ParameterSetChanged = false;
             Find<CheckBox>(panel, "uchkWorkOnEmptyPages").Checked = true;

@@ -664,10 +664,10 @@ namespace Evreria.Act.FurtherProcessingStructuredExport
 
 			try
 			{
-				// This test matches only a null document, and pDocument.Name on the next check
-				// then throws. The outer catch wraps that NullReferenceException as a
-				// ClsException.
-				if (pDocument == null)
+				// Errors below are reported against the document being exported. A null document
+				// makes pDocument.Name on the next check throw, and the outer catch wraps that
+				// NullReferenceException as a ClsException.
+				if (pDocument != null)
 				{
 					this.mEvreriaContext.Document = pDocument;
 				}
@@ -984,11 +984,10 @@ namespace Evreria.Act.FurtherProcessingStructuredExport
 
 				//now write File
 				XmlSerializer mySerializer = new XmlSerializer(typeof(ClsXmlExportDocument));
-				// StreamWriter creates or overwrites the file using UTF-8. If Serialize throws,
-				// the writer is not closed, and the file handle stays open until it is finalised.
-				StreamWriter myWriter = new StreamWriter(pFileName);
-				mySerializer.Serialize(myWriter, xba);
-				myWriter.Close();
+				// StreamWriter creates or overwrites the file using UTF-8; it is closed even when
+				// Serialize throws.
+				using (StreamWriter myWriter = new StreamWriter(pFileName))
+					mySerializer.Serialize(myWriter, xba);
 										
 			}
 			catch (ClsExplicitException Ex)

@@ -165,12 +165,14 @@ namespace Evreria.Act.FurtherProcessingStructuredExport
             string strExceptionMessage = "Start";
             try
             {
-                FolderBrowserDialog folderBrowserDialog1 = new FolderBrowserDialog();
-                DialogResult result = folderBrowserDialog1.ShowDialog();
-
-                if (result == DialogResult.OK)
+                using (FolderBrowserDialog folderBrowserDialog1 = new FolderBrowserDialog())
                 {
-                    mUTxtExportPath.Text = folderBrowserDialog1.SelectedPath;
+                    DialogResult result = folderBrowserDialog1.ShowDialog();
+
+                    if (result == DialogResult.OK)
+                    {
+                        mUTxtExportPath.Text = folderBrowserDialog1.SelectedPath;
+                    }
                 }
             }
             catch (Exceptions.ClsExplicitException exc)
@@ -198,6 +200,7 @@ namespace Evreria.Act.FurtherProcessingStructuredExport
             if (!mInit)
             {
                 mFeature.ParameterSet.DeleteExistingDir = chkDeleteDir.Checked;
+                mFeature.ParameterSetChanged = true;
             }
         }
 
