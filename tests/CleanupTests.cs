@@ -147,9 +147,9 @@ namespace Evreria.Tests
                     Assert.True(b.GetPixel(370, 170).GetBrightness() < 0.5f && b.GetPixel(30, 30).GetBrightness() > 0.5f);
             }
 
-            string[] copies = new ClsRotate().Execute(ImageFiles.Tiff(File("copy.tif"), 200, true, marked), 2, 90, true, "copy", "TIFF", null, null);
-            Assert.Equal(2, copies.Length);
-            Assert.All(copies, c => Assert.True(System.IO.File.Exists(c)));
+            // Each copy is turned by the angle in its name: 90, 180, 270, 360, then 0.
+            string[] copies = new ClsRotate().Execute(ImageFiles.Tiff(File("copy.tif"), 200, true, marked), 5, 90, true, "copy", "TIFF", null, null);
+            Assert.Equal(new[] { 200, 400, 200, 400, 400 }, copies.Select(c => ImageFiles.ReadTiff(c).Single().Width));
             Assert.Contains("Rotation failed", ImageFiles.ErrorChain(() => new ClsRotate().Execute(File("missing.tif"), 90, Color.White)));
         }
 

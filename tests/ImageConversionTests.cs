@@ -184,8 +184,8 @@ namespace Evreria.Tests
                 Assert.True(page.DarkPixels > 100);
             }
 
-            // A word longer than a line is split into one row per chunk, and the next line follows below.
-            System.IO.File.WriteAllLines(text, new[] { "FIRST LINE", new string('W', 140), "NEXT LINE" });
+            // A word longer than a line is split into one row per chunk, after the words before it, and the next line follows below.
+            System.IO.File.WriteAllLines(text, new[] { "FIRST LINE", "AB " + new string('W', 140), "NEXT LINE" });
             Assert.Equal(4, TextRows(new ClsConvertTXTToTIF().Execute(text, File("long"), 210, 297, 300, 10f).Single()));
         }
 
@@ -240,7 +240,7 @@ namespace Evreria.Tests
             Assert.Contains("The file name is missing.", ImageFiles.ErrorChain(() => ClsImageTools.IsTif("")));
             Assert.Contains("File \"" + missing + "\" does not exist.", ImageFiles.ErrorChain(() => new ClsConvertTXTToTIF().Execute(missing, File("t"), 210, 297, 100, 10f)));
             Assert.Contains("Invalid parameter value \"150\".", ImageFiles.ErrorChain(() => new ClsConvertTXTToTIF().Execute(ColourJpeg(), File("t"), 210, 297, 150, 10f)));
-            Assert.Contains("Image has format Jpeg; Tiff was expected.", ImageFiles.ErrorChain(() => new ClsConvertTIFFToMTIFF().Execute(new[] { ColourJpeg() }, File("m.tif"), "Doc")));
+            Assert.Equal("Image has format Jpeg; Tiff was expected.", Assert.Throws<ClsExplicitException>(() => new ClsConvertTIFFToMTIFF().Execute(new[] { ColourJpeg() }, File("m.tif"), "Doc")).Message);
         }
     }
 }

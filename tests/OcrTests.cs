@@ -13,6 +13,7 @@ using Xunit;
 
 namespace Evreria.Tests
 {
+    [Collection("CurrentDirectory")]
     public class OcrTests : IDisposable
     {
         private const string English = "The quick brown fox jumps over the lazy dog";
@@ -94,10 +95,12 @@ namespace Evreria.Tests
             tif[ifd] = (byte)(count - 1);
             System.IO.File.WriteAllBytes(File("german.tif"), tif);
             new ClsTiffToPDF().OCRImg(new[] { english, File("german.tif") }, File("both.pdf"));
+            Assert.True(System.IO.File.Exists(english));
             Assert.True(WordsFound(PdfText(File("both.pdf"), 2), German) >= 6);
             english = ImageFiles.Tiff(File("english2.tif"), 300, true, TextPage(English));
             display = ImageFiles.Jpeg(File("display2.jpg"), TextPage(English), 150);
             new ClsTiffToPDF(true).OCRImg(new[] { english }, new[] { display }, File("shown.pdf"));
+            Assert.True(System.IO.File.Exists(display));
             Assert.True(WordsFound(PdfText(File("shown.pdf"), 1), English) >= 6);
 
             english = ImageFiles.Tiff(File("english3.tif"), 300, true, TextPage(English));
@@ -112,7 +115,14 @@ namespace Evreria.Tests
                 g.Clear(Color.White);
                 g.DrawString("DELIVERY 5521 Kiel", font, Brushes.Black, 200, 300);
             }
-            string lineWords = string.Join(" ", XElement.Load(xml.OCRImg(ImageFiles.Tiff(File("line.tif"), 300, true, line))).Descendants("word").Select(w => (string)w.Attribute("text")));
+            // A bare file name is read from, and its XML written to, the current folder.
+            ImageFiles.Tiff(File("line.tif"), 300, true, line);
+            string current = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = mDir;
+            string lineXml = xml.OCRImg("line.tif");
+            Environment.CurrentDirectory = current;
+            Assert.Equal("line.Xml", lineXml);
+            string lineWords = string.Join(" ", XElement.Load(File(lineXml)).Descendants("word").Select(w => (string)w.Attribute("text")));
             Assert.Equal(3, WordsFound(lineWords, "DELIVERY 5521 Kiel"));
             xml.Dispose();
             XElement root = XElement.Load(xmlFile);
@@ -131,12 +141,15 @@ namespace Evreria.Tests
             try
             {
                 ImageFiles.Tiff(Path.Combine(watch, "scan.tif"), 300, true, TextPage(English));
+                // An image that can't be read is set aside, and the batch goes on.
+                System.IO.File.WriteAllText(Path.Combine(watch, "broken.tif"), "not an image");
                 batch.Start();
                 DateTime until = DateTime.Now.AddSeconds(120);
-                while (!System.IO.File.Exists(Path.Combine(watch, "scan.tuff")) && DateTime.Now < until)
+                while (!(System.IO.File.Exists(Path.Combine(watch, "scan.tuff")) && System.IO.File.Exists(Path.Combine(watch, "broken.tuff"))) && DateTime.Now < until)
                     Thread.Sleep(200);
                 batch.Stop();
                 Assert.True(System.IO.File.Exists(Path.Combine(watch, "scan.tuff")));
+                Assert.True(System.IO.File.Exists(Path.Combine(watch, "broken.tuff")));
                 Assert.False(System.IO.File.Exists(Path.Combine(watch, "scan.tif")));
                 Assert.True(WordsFound(PdfText(Path.Combine(watch, "scan.pdf"), 1), English) >= 6);
             }

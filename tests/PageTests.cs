@@ -13,6 +13,7 @@ using Xunit;
 
 namespace Evreria.Tests
 {
+    [Collection("CurrentDirectory")]
     public class PageTests : IDisposable
     {
         private readonly string mDir = ImageFiles.NewDir();
@@ -86,6 +87,12 @@ namespace Evreria.Tests
         public void JpegBecomesG4TiffAndMillimetresBecomePixels()
         {
             string tiff = new ClsPage(mDir).ConvertJpgToTIFF(ImageFiles.Jpeg(File("scan.jpg"), ImageFiles.Page(300, 200), 300));
+            Assert.Equal(File("scan.TIF"), tiff);
+            // A bare file name stands in the current folder.
+            string current = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = mDir;
+            tiff = new ClsPage(mDir).ConvertJpgToTIFF("scan.jpg");
+            Environment.CurrentDirectory = current;
             Assert.Equal(File("scan.TIF"), tiff);
             Assert.Equal(BitMiracle.LibTiff.Classic.Compression.CCITTFAX4, ImageFiles.ReadTiff(tiff).Single().Compression);
 

@@ -81,9 +81,11 @@ namespace Evreria.Tests
             string pdf = ThreePagePdf();
             ClsConvertPDFToJPEG toJpeg = new ClsConvertPDFToJPEG();
             toJpeg.Init();
-            string[] jpegs = toJpeg.Execute(pdf, mDir, "scan.pdf", "doc", 20, 20, 72, ClsConvertTools.BitPerPixel.Bpp8, null);
+            toJpeg.Execute(pdf, mDir, "scan.v2.pdf", "doc", 20, 20, 72, ClsConvertTools.BitPerPixel.Bpp8, null);
+            string[] jpegs = toJpeg.Execute(pdf, mDir, "scan.v2.pdf", "doc", 20, 20, 72, ClsConvertTools.BitPerPixel.Bpp8, null);
             toJpeg.Dispose();
             Assert.Equal(3, jpegs.Length);
+            Assert.Equal("scan.v2_1.JPG", Path.GetFileName(jpegs[0]));
             Assert.Equal(72, ImageFiles.JpegDpi(jpegs[0]));
             using (Bitmap page = new Bitmap(new MemoryStream(System.IO.File.ReadAllBytes(jpegs[1]))))
             {
@@ -94,6 +96,7 @@ namespace Evreria.Tests
 
             ClsConvertPDFToMTIFF toMtiff = new ClsConvertPDFToMTIFF();
             toMtiff.Init();
+            toMtiff.Execute(pdf, mDir, "scan.pdf", "doc");
             string mtiff = toMtiff.Execute(pdf, mDir, "scan.pdf", "doc");
             toMtiff.Dispose();
             var pages = ImageFiles.ReadTiff(mtiff);
@@ -104,11 +107,12 @@ namespace Evreria.Tests
             ClsConvertPDFToTIF toTif = new ClsConvertPDFToTIF();
             toTif.Init();
             Assert.Contains("Invalid DPI: 100.", ImageFiles.ErrorChain(() => toTif.Execute(pdf, mDir, "scan.pdf", "doc", 100)));
-            string[] tiffs = toTif.Execute(pdf, mDir, "scan.pdf", "doc", 200);
+            string work = Directory.CreateDirectory(File("work")).FullName;
+            string[] tiffs = toTif.Execute(pdf, work, "scan.pdf", "doc", 200);
             toTif.Dispose();
             Assert.Equal(3, tiffs.Length);
             Assert.Equal(new[] { "three_0.TIF", "three_1.TIF", "three_2.TIF" }, tiffs);
-            ImageFiles.TiffPage first = ImageFiles.ReadTiff(File(tiffs[0])).Single();
+            ImageFiles.TiffPage first = ImageFiles.ReadTiff(Path.Combine(work, tiffs[0])).Single();
             Assert.Equal(TiffCompression.CCITTFAX4, first.Compression);
             Assert.InRange(first.Width, 1166, 1168);
         }

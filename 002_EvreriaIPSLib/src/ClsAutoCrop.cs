@@ -81,10 +81,9 @@ namespace Evreria.IPSLib
                         SaveImXO.Jpeg.SubSampling = 0;
                         SaveImXO.Jpeg.Progressive = true;
                     }
-                    // Rewinding before the save makes the cropped image overwrite the input from
-                    // offset 0; the stream is not truncated, so bytes past a shorter result
-                    // remain.
+                    // The stream is rewound and emptied, so the cropped image replaces the input.
                     pMediumStream.Seek(0, SeekOrigin.Begin);
+                    pMediumStream.SetLength(0);
                     sMethodName = "Save image";
                     ImageYold.SaveStream(pMediumStream, SaveImXO);
 
@@ -255,7 +254,7 @@ namespace Evreria.IPSLib
                 catch (ProcessorException genEx)
                 {
                     // Here error 1027 is logged and swallowed, and the file is left as it was
-                    // loaded.
+                    // loaded; any other processor error is rethrown.
                     if (genEx.Number == 1027)
                     {
                         if (_logManager != null)
@@ -263,17 +262,19 @@ namespace Evreria.IPSLib
                             if (_context == null)
                                 _logManager.Log(new ClsException(
                                     genEx, ClsIpsGlobal.Rm.GetMessage("AutoCropFailed",
-                                    pDocumentName, pMediumName, pFileName),
+                                    pFileName, pMediumName, pDocumentName),
                                     "Evreria.IPSLib.ClsAutoCrop.Execute", sMethodName),
                                 ClsLogging.enEntryTyp.Wrn);
                             else
                                 _logManager.Log(new ClsException(
                                     genEx, ClsIpsGlobal.Rm.GetMessage("AutoCropFailed",
-                                    pDocumentName, pMediumName, pFileName),
+                                    pFileName, pMediumName, pDocumentName),
                                     sMethodName, _context),
                                 ClsLogging.enEntryTyp.Wrn);
                         }
                     }
+                    else
+                        throw genEx;
                 }
                 catch (Exception genEx)
                 {
@@ -282,13 +283,13 @@ namespace Evreria.IPSLib
                         if (_context == null)
                             _logManager.Log(new ClsException(
                                 genEx, ClsIpsGlobal.Rm.GetMessage("AutoCropFailed",
-                                pDocumentName, pMediumName, pFileName),
+                                pFileName, pMediumName, pDocumentName),
                                 "Evreria.IPSLib.ClsAutoCrop.Execute", sMethodName),
                             ClsLogging.enEntryTyp.Wrn);
                         else
                             _logManager.Log(new ClsException(
                                 genEx, ClsIpsGlobal.Rm.GetMessage("AutoCropFailed",
-                                pDocumentName, pMediumName, pFileName),
+                                pFileName, pMediumName, pDocumentName),
                                 sMethodName, _context),
                             ClsLogging.enEntryTyp.Wrn);
                     }

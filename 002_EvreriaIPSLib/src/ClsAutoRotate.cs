@@ -42,6 +42,7 @@ namespace Evreria.IPSLib
                 sMethod = "dispose OCRXpress";
                 // Dispose can run before Init, when no OCR object exists yet.
                 if (mOCRXpress != null) mOCRXpress.Dispose();
+                if (mImagXpress != null) mImagXpress.Dispose();
                 // After this, Execute refuses to run until Init is called again.
                 mIsInitialized = false;
             }
@@ -91,6 +92,8 @@ namespace Evreria.IPSLib
         public double Execute(string pFileName, bool pDefaultTopDown, bool pDefaultLeftRight, bool pRearSideRotation, bool pOperation, bool pMeasureImage, double pMeasuredAngle, string pOrigMediumName, string pOrigMediumFormatName, Evreria.Logging.ClsLogManager2 pLogMgr, string pMediumName, bool pAdvancedMode)
         {
             string sMethod = "Start";
+            ImageX x1 = null;
+            Processor p1 = null;
             try
             {
                 // Every OCR call below uses mOCRXpress, which only Init creates.
@@ -103,11 +106,9 @@ namespace Evreria.IPSLib
                 mLogManager = pLogMgr;
 
                 sMethod = "ImagXpress9 Licensing";
+                if (mImagXpress != null) mImagXpress.Dispose();
                 mImagXpress = new ImagXpress();
                 mImagXpress.Licensing.UnlockRuntime(0, 0, 0, 0);
-
-                ImageX x1 = null;
-                Processor p1 = null;
 
                 x1 = new ImageX(mImagXpress);
                 sMethod = "Load page";
@@ -385,6 +386,8 @@ namespace Evreria.IPSLib
                     oResult.dRotAngle = iRotationPegAngle;
                     sMethod = "Reload image";
                     // Discards the binarised and line-removed pixels from the measuring step.
+                    p1.Dispose();
+                    x1.Dispose();
                     x1 = ImageX.FromFile(mImagXpress, pFileName);
                     p1 = new Processor(mImagXpress, x1);
                 }
@@ -473,6 +476,7 @@ namespace Evreria.IPSLib
                     switch (pOrigMediumFormatName)
                     {
                         case "TIFF":
+                            oSaveOptions.Format = ImageXFormat.Tiff;
                             if ((ushort)x1.ImageXData.Compression == (ushort)0xffff)
                             {
                                 oSaveOptions.Tiff.Compression = Compression.Group4;
@@ -487,6 +491,7 @@ namespace Evreria.IPSLib
                                 pLogMgr.Log(new ClsMessage(ClsIpsGlobal.Rm.GetMessage("WrnImgFormat", pOrigMediumName, x1.ImageXData.Format.ToString(), pOrigMediumFormatName), sMethod), ClsLogging.enEntryTyp.Warning);
                             break;
                         case "JPEG":
+                            oSaveOptions.Format = ImageXFormat.Jfif_Jpeg;
                             oSaveOptions.Jpeg.SubSampling = SubSampling.Auto;
                             if (pLogMgr != null)
                                 pLogMgr.Log(new ClsMessage(ClsIpsGlobal.Rm.GetMessage("WrnImgFormat", pOrigMediumName, x1.ImageXData.Format.ToString(), pOrigMediumFormatName), sMethod), ClsLogging.enEntryTyp.Warning);
@@ -499,8 +504,8 @@ namespace Evreria.IPSLib
 
                 sMethod = "Save image";
 
-                // Overwrites the input file. If saving throws, p1, x1 and the OCR pages are not
-                // released here.
+                // Overwrites the input file. If saving throws, the finally below releases p1, x1
+                // and the OCR pages.
                 x1.Save(pFileName, oSaveOptions);
                 oSaveOptions = null;
 
@@ -543,6 +548,14 @@ namespace Evreria.IPSLib
             catch (Exception exp)
             {
                 throw (new ClsException(exp, ClsIpsGlobal.Rm.GetMessage("MethodFailed", "IPSLib.ClsAutoRotate.Execute"), sMethod));
+            }
+            finally
+            {
+                // Also on an error or the early return, so the next call's GetPage(0) finds an
+                // empty OCR document.
+                if (p1 != null) p1.Dispose();
+                if (x1 != null) x1.Dispose();
+                if (mOCRXpress != null && mOCRXpress.Document.PageCount > 0) mOCRXpress.Document.ClearPages();
             }
         }
         #endregion

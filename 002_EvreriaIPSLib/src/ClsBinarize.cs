@@ -264,6 +264,7 @@ namespace Evreria.IPSLib
                     _so.Tiff.MultiPage = false;
                     // save the image
                     pMediumStream.Seek(0, SeekOrigin.Begin);
+                    pMediumStream.SetLength(0);
                     LocalCurrentMethod = "Image.Save";
                     _objImageX.SaveStream(pMediumStream, _so);
                     #endregion

@@ -111,18 +111,18 @@ namespace Evreria.IPSLib
 
                 if (UseOriginalDpi == false)
                 {
-                    // The height value is divided by 0.0393 to give dots per inch; a value of
-                    // 11.79 gives about 300 dpi.
+                    // The height value in dots per millimetre is divided by 0.0393 to give dots per
+                    // inch; a value of 11.79 gives about 300 dpi.
+                    processor1.Image.ImageXData.Resolution.Units = System.Drawing.GraphicsUnit.Millimeter;
                     double oldDpi = processor1.Image.Resolution.Dimensions.Height / 0.0393;
                     // The comparison uses the truncated dpi, so 299.9 counts as 299 and will be
-                    // rescaled to a target of 300.
-                    if ((int)oldDpi != Dpi) //Wenn die Aufloesung anders ist als angegeben, dann wird sie angepasst
+                    // rescaled to a target of 300. An image without a resolution keeps its size.
+                    if ((int)oldDpi != 0 && (int)oldDpi != Dpi) //Wenn die Aufloesung anders ist als angegeben, dann wird sie angepasst
                     {
                         int oldHeight;
                         int oldWidth;
                         // Pixel size is scaled by the ratio of target to source dpi: 2480 pixels
-                        // at 300 dpi become 1653 at 200 dpi; a truncated source dpi of 0 makes the
-                        // division produce infinity.
+                        // at 300 dpi become 1653 at 200 dpi.
                         oldHeight = (int)(((double)processor1.Image.ImageXData.Height / (double)(int)oldDpi) * Dpi); //Aenderung der Hoehe
                         oldWidth = (int)(((double)processor1.Image.ImageXData.Width / (double)(int)oldDpi) * Dpi); //Aenderung der Breite
                         System.Drawing.Size newSize = new System.Drawing.Size(oldWidth, oldHeight);//Setzen auf die neuen Werte
@@ -178,8 +178,9 @@ namespace Evreria.IPSLib
                 }
 
                 sMethodName = "Save";
-                // The BMP is written to the same stream at its current position, after the JPEG
-                // bytes that were read.
+                // The BMP replaces the JPEG bytes that were read from the stream.
+                pMediumStream.Seek(0, System.IO.SeekOrigin.Begin);
+                pMediumStream.SetLength(0);
                 processor1.Image.SaveStream(pMediumStream, SaveImXO);
             }
             catch (ClsExplicitException genEx)
@@ -311,8 +312,9 @@ namespace Evreria.IPSLib
                 {
                     // As in the stream overload, the height value divided by 0.0393 gives dpi, and
                     // the target is compared to the truncated value.
+                    processor1.Image.ImageXData.Resolution.Units = System.Drawing.GraphicsUnit.Millimeter;
                     double oldDpi = processor1.Image.Resolution.Dimensions.Height / 0.0393;
-                    if ((int)oldDpi != Dpi) //Wenn die Aufloesung anders ist als angegeben, dann wird sie angepasst
+                    if ((int)oldDpi != 0 && (int)oldDpi != Dpi) //Wenn die Aufloesung anders ist als angegeben, dann wird sie angepasst
                     {
                         int oldHeight;
                         int oldWidth;

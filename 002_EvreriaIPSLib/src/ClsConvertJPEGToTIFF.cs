@@ -81,8 +81,10 @@ namespace Evreria.IPSLib
 
                 if (!UseOriginalDpi)
                 {
-                    // Derived from the stored resolution height, truncated to int. For example, a
-                    // height of 11.8 gives 11.8 / 0.0393 = 300.25, which becomes 300.
+                    // Derived from the stored resolution height in dots per millimetre, truncated to
+                    // int. For example, a height of 11.8 gives 11.8 / 0.0393 = 300.25, which
+                    // becomes 300.
+                    Processor1.Image.ImageXData.Resolution.Units = System.Drawing.GraphicsUnit.Millimeter;
                     int sourcedpi = (int)(Processor1.Image.Resolution.Dimensions.Height / 0.0393);
                     // The image is resampled only when the target differs from the computed source
                     // value. Equal values leave the pixels and the stored resolution untouched.
@@ -142,7 +144,9 @@ namespace Evreria.IPSLib
                 }
 
                 stage = "Save";
-                // The TIFF is written into the same stream the JPEG was read from.
+                // The TIFF replaces the JPEG in the stream it was read from.
+                pMediumStream.Seek(0, System.IO.SeekOrigin.Begin);
+                pMediumStream.SetLength(0);
                 Processor1.Image.SaveStream(pMediumStream, _SaveOptions);
             }
             catch (Evreria.Exceptions.ClsExplicitException e)
@@ -261,6 +265,7 @@ namespace Evreria.IPSLib
                 {
                     // Same derivation as in the stream overload. For example, a height of 11.8
                     // gives a sourcedpi of 300.
+                    Processor1.Image.ImageXData.Resolution.Units = System.Drawing.GraphicsUnit.Millimeter;
                     int sourcedpi = (int)(Processor1.Image.Resolution.Dimensions.Height / 0.0393);
                     if (sourcedpi != Dpi)
                     {

@@ -217,9 +217,7 @@ namespace Evreria.IPSLib
 
                         //Conversion!
                         cFUNCTION_NAME = "CreateFiles";
-                        // This still passes the raw pMediumName, so its own filename handling has
-                        // to cope with illegal characters.
-                        tifFiles = CreateFiles(pPDFFileName, System.IO.Path.GetFileNameWithoutExtension(pMediumName), lDocIndex, chrominance, luminance, Dpi, Bpp, logmanager);
+                        tifFiles = CreateFiles(pPDFFileName, lMediumNameBase, lDocIndex, chrominance, luminance, Dpi, Bpp, logmanager);
                     }
 
                     return tifFiles;
@@ -236,10 +234,12 @@ namespace Evreria.IPSLib
                 }
                 finally
                 {
-                    // The collection is cleared and disposed on every exit path so that loaded PDF
-                    // pages do not stay held between calls.
+                    // The loaded documents are disposed and the collection cleared on every exit
+                    // path so that loaded PDF pages do not stay held between calls; the
+                    // collection itself serves the next call.
+                    foreach (Accusoft.PdfXpressSdk.Document lDocument in mPdfXpress.Documents)
+                        lDocument.Dispose();
                     mPdfXpress.Documents.Clear();
-                    mPdfXpress.Documents.Dispose();
 
                     // Forcing a collection and waiting for finalizers releases the native bitmap
                     // memory left over from rendering before the next call.
@@ -265,7 +265,7 @@ namespace Evreria.IPSLib
 
         /// <summary>
         /// Renders every page of document pIndex at Dpi and saves each page as pMediumName_N.JPG,
-        /// numbered from 1, in the PDF's folder.
+        /// numbered from 1, in the PDF's folder. pMediumName comes without its extension.
         /// </summary>
         private string[] CreateFiles(string pPDFFile, string pMediumName, int pIndex, int chrominance,
                                      int luminance, Int32 Dpi, ClsConvertTools.BitPerPixel Bpp, ClsLogManager2 logmanager)
@@ -330,8 +330,10 @@ namespace Evreria.IPSLib
                             Accusoft.ImagXpressSdk.ImageX inImage = Accusoft.ImagXpressSdk.ImageX.FromBitmap(lImagXpress, lBitmap);
                             lBitmap.Dispose();
 
-                            // A new Processor is made for each page; only the last one is disposed
-                            // in finally.
+                            // A new Processor is made for each page; the previous page's one is
+                            // disposed here and the last one in finally.
+                            if (Processor != null)
+                                Processor.Dispose();
                             Processor = new Accusoft.ImagXpressSdk.Processor(lImagXpress, inImage);
                             //check image size
                             if ((inImage.ImageXData.Width > 10000) || (inImage.ImageXData.Height > 14200))
@@ -385,13 +387,13 @@ namespace Evreria.IPSLib
                                 // The separator is joined as a literal backslash, so the path is
                                 // Windows-style.
                                 lMediumRealName = string.Concat(System.IO.Path.GetDirectoryName(pPDFFile),
-                                                                "\\", System.IO.Path.GetFileNameWithoutExtension(pMediumName), "_", (pPage + 1).ToString(), ".JPG");
+                                                                "\\", pMediumName, "_", (pPage + 1).ToString(), ".JPG");
                             }
                             catch(Exception)
                             {
                                 cFUNCTION_NAME = "RemoveIllegalFileChars";
                                 lMediumRealName = string.Concat(System.IO.Path.GetDirectoryName(ClsPathTools.RemoveIllegalFileChars(pPDFFile)),
-                                                                "\\", System.IO.Path.GetFileNameWithoutExtension(ClsPathTools.RemoveIllegalFileChars(pMediumName)), "_", (pPage + 1).ToString(), ".JPG");
+                                                                "\\", ClsPathTools.RemoveIllegalFileChars(pMediumName), "_", (pPage + 1).ToString(), ".JPG");
                             }
 
                             if (logmanager != null)

@@ -271,6 +271,11 @@ namespace Evreria.IPSLib
                                 else                                    aCurrentMTIFFFileName = System.IO.Path.GetFileNameWithoutExtension(ClsPathTools.RemoveIllegalFileChars(pMediumName))  + ".MTIF";
                             }
 
+                            // Pages are appended to the output, so the output of an earlier run is
+                            // deleted first.
+                            if (System.IO.File.Exists(aSaveToDirectory + aCurrentMTIFFFileName))
+                                System.IO.File.Delete(aSaveToDirectory + aCurrentMTIFFFileName);
+
                             #region Werte Pages of Document and render Pages and save to MTIF
                             // The page count is read again from the document list on every pass.
                             for (int i = 0; i < this._pdfxpress.Documents[thisXpressionDocID].PageCount; i++)
@@ -392,10 +397,12 @@ namespace Evreria.IPSLib
                 // Runs after success, after an error, and after the early null returns in continue
                 // mode.
                 aCurrentObjectName = "Dispose 2";
+                if (imageX != null) imageX.Dispose();
                 if (imagXpress != null) imagXpress.Dispose();
+                // Disposes the loaded documents and empties the list, which serves the next call.
+                foreach (PdfXpressSdk.Document lDocument in this._pdfxpress.Documents)
+                    lDocument.Dispose();
                 this._pdfxpress.Documents.Clear();
-                // Disposes the document list itself, not only its contents.
-                this._pdfxpress.Documents.Dispose();
                 // Forces a collection so that native render memory is released before the next
                 // file.
                 GC.Collect();//Collect from Heap

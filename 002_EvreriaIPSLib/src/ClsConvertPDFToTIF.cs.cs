@@ -200,16 +200,16 @@ namespace Evreria.IPSLib
                     // null.
                     if (_pdfXpress.Documents.Count > 0)
                     {
-                        // The TIFF files are written to the folder of the PDF itself; pWorkingPath
-                        // is only checked for existence.
-                        string tmpy = System.IO.Path.GetDirectoryName(pPDFFileName) + System.IO.Path.DirectorySeparatorChar;                                                
+                        // The TIFF files are written to the working path.
+                        string tmpy = strWorkingPath;                                                
                         aktModulFunction = "CreateFiles";
                         strTIFFiles = CreateFiles(tmpy , pPDFFileName, intDocIndex, pDPI);                                                
                     }
 
                     aktModulFunction = "PDFXpress clear documents after work";
+                    foreach (Accusoft.PdfXpressSdk.Document lDocument in _pdfXpress.Documents)
+                        lDocument.Dispose();
                     _pdfXpress.Documents.Clear();
-                    _pdfXpress.Documents.Dispose();
                                                 
                     // Forces a collection and waits for finalizers so the rendered bitmaps and
                     // images are released before returning, since every page was rendered in

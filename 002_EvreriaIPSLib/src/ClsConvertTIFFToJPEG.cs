@@ -59,12 +59,11 @@ namespace Evreria.IPSLib
 				if (UseOriginalDpi == false)
 				{
 					//check dpi
+					_objImageProcessor.Image.ImageXData.Resolution.Units = GraphicsUnit.Millimeter;
 					int height = (int)(_objImageProcessor.Image.Resolution.Dimensions.Height/0.0393);
 
-					// A height of 0 makes the size calculation below divide by zero. The double
-					// result is then cast to int, and overflow gives a meaningless size rather
-					// than an error.
-					if (height != Dpi)
+					// An image without a resolution (height 0) keeps its size.
+					if (height != 0 && height != Dpi)
 					{
 						Size _size = new Size();
 						// The scale is target dpi over source dpi. For example, 3300 px at 300 dpi
@@ -129,6 +128,8 @@ namespace Evreria.IPSLib
 
 				
 				LocalCurrentMethod = "Save";
+				pMediumStream.Seek(0, SeekOrigin.Begin);
+				pMediumStream.SetLength(0);
 				_objImageProcessor.Image.SaveStream(pMediumStream, objImagXpressSaveOptions);
 			}
             catch (ClsExplicitException _E)
@@ -216,9 +217,10 @@ namespace Evreria.IPSLib
 				if (UseOriginalDpi == false)
 				{
 					//check dpi
+					_objImageProcessor.Image.ImageXData.Resolution.Units = GraphicsUnit.Millimeter;
 					int height = (int)(_objImageProcessor.Image.Resolution.Dimensions.Height/0.0393);
 
-					if (height != Dpi)
+					if (height != 0 && height != Dpi)
 					{
 						Size _size = new Size();
                         _size.Height = (int)(((double)_objImageProcessor.Image.ImageXData.Height / height) * Dpi);

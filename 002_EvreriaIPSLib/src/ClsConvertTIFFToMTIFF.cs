@@ -89,6 +89,11 @@ namespace Evreria.IPSLib
                         ImageX.InsertPage(imagX, pFileNames[fileCount], pMultiFileName, fileCount + 1);
                     }
                 }
+                catch (Evreria.Exceptions.ClsExplicitException)
+                {
+                    // Validation errors reach the outer handler as they are.
+                    throw;
+                }
                 catch (Evreria.Exceptions.ClsException ex)
                 {
                     throw new Evreria.Exceptions.ClsException(ex, ClsIpsGlobal.Rm.GetMessage("ConvertTIFFToMTIFFFailed",pDocumentName, pMultiFileName), methodName);

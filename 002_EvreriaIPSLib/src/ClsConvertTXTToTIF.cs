@@ -245,6 +245,10 @@ namespace Evreria.IPSLib
 
                                     if (proc_workstring.Length > endOfLineMaxChars)
                                     {
+                                        // The words collected so far lead the long word, so they
+                                        // are drawn first, in its first chunk.
+                                        proc_workstring = (Endproc_workstring + " " + proc_workstring).Trim();
+                                        Endproc_workstring = "";
                                         // Each pass draws at most one chunk of the word; the final
                                         // piece that is shorter than the limit ends the loop.
                                         while (proc_workstring.Length > 0)
@@ -270,6 +274,8 @@ namespace Evreria.IPSLib
                                                     newTiffname = pNewTiffBaseName + "_" + TiffCounter + ".tif";
 
                                                     imageX.Save(newTiffname, Options);
+                                                    imageX.Dispose();
+
                                                     // Each page gets a new canvas with the same size and
                                                     // resolution, and drawing restarts at the top.
                                                     imageX = this.CreateNewImageX(_ImagXpress, _DPIWidth, _DPIHeight, pDpi);
@@ -296,6 +302,8 @@ namespace Evreria.IPSLib
                                                     newTiffname = pNewTiffBaseName + "_" + TiffCounter + ".tif";
 
                                                     imageX.Save(newTiffname, Options);
+                                                    imageX.Dispose();
+
                                                     imageX = this.CreateNewImageX(_ImagXpress, _DPIWidth, _DPIHeight, pDpi);
                                                     graph = imageX.GetGraphics();
 
@@ -332,6 +340,8 @@ namespace Evreria.IPSLib
                                                 newTiffname = pNewTiffBaseName + "_" + TiffCounter + ".tif";
 
                                                 imageX.Save(newTiffname, Options);
+                                                imageX.Dispose();
+
                                                 imageX = this.CreateNewImageX(_ImagXpress, _DPIWidth, _DPIHeight, pDpi);
                                                 graph = imageX.GetGraphics();
 
@@ -369,6 +379,8 @@ namespace Evreria.IPSLib
                                         newTiffname = pNewTiffBaseName + "_" + TiffCounter + ".tif";
 
                                         imageX.Save(newTiffname, Options);
+                                        imageX.Dispose();
+
                                         imageX = this.CreateNewImageX(_ImagXpress, _DPIWidth, _DPIHeight, pDpi);
                                         graph = imageX.GetGraphics();
 
@@ -396,6 +408,8 @@ namespace Evreria.IPSLib
                                     newTiffname = pNewTiffBaseName + "_" + TiffCounter + ".tif";
 
                                     imageX.Save(newTiffname, Options);
+                                    imageX.Dispose();
+
                                     imageX = this.CreateNewImageX(_ImagXpress, _DPIWidth, _DPIHeight, pDpi);
                                     graph = imageX.GetGraphics();
 

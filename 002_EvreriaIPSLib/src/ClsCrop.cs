@@ -117,7 +117,9 @@ namespace Evreria.IPSLib
           }
 
           strStep = "Save image";          
-          // The cropped image is written back into the same stream it was read from.
+          // The cropped image replaces the image in the stream it was read from.
+          pStream.Seek(0, SeekOrigin.Begin);
+          pStream.SetLength(0);
           objImageX.SaveStream(pStream,objOptions);
           // A second copy is also saved to a file named pFileName with "1" appended.
           objImageX.Save(pFileName+"1"  ,objOptions);

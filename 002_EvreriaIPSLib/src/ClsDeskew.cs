@@ -157,6 +157,7 @@ namespace Evreria.IPSLib
                     // Save the result.
                     //
                     pMediumStream.Seek(0, System.IO.SeekOrigin.Begin);
+                    pMediumStream.SetLength(0);
 
                     m_strStep = "Save image";
                     m_imx.SaveStream(pMediumStream, m_saveOpt);
@@ -315,6 +316,7 @@ namespace Evreria.IPSLib
 
                                 //Seek File Stream
                                 pMediumStream.Seek(0, System.IO.SeekOrigin.Begin);
+                                pMediumStream.SetLength(0);
                                 m_strStep = "SaveTiffImage";
                                 m_imx.SaveStream(pMediumStream, saveOptions);
                             }
@@ -398,6 +400,8 @@ namespace Evreria.IPSLib
             bool pMaintainOriginalSize, short pQuality)
         {
             String m_strStep = "Start";
+            ImagXpress ix = null;
+            ImageX image = null;
 
             try
             {
@@ -405,7 +409,7 @@ namespace Evreria.IPSLib
                 // Unlock the ImagXpress SDK.
                 //
                 m_strStep = "Licensing";
-                ImagXpress ix = new ImagXpress();
+                ix = new ImagXpress();
                 ix.Licensing.UnlockRuntime(UnlockCode1,
                                             UnlockCode2,
                                             UnlockCode3,
@@ -418,7 +422,7 @@ namespace Evreria.IPSLib
                 m_strStep = "Load";
                 // This image is loaded only to read its format; each callee reloads the stream
                 // itself after seeking back to 0.
-                ImageX image = ImageX.FromStream(ix, pMediumStream);
+                image = ImageX.FromStream(ix, pMediumStream);
 
                 //
                 // Invoke the deskew functions on the ImageX object.
@@ -455,6 +459,11 @@ namespace Evreria.IPSLib
             catch (Exception e)
             {
                 throw new ClsException(e, ClsIpsGlobal.Rm.GetMessage("StartImagingFailed"), m_strStep);
+            }
+            finally
+            {
+                if (image != null) image.Dispose();
+                if (ix != null) ix.Dispose();
             }
         }
 
@@ -815,6 +824,8 @@ namespace Evreria.IPSLib
             bool pMaintainOriginalSize, short pQuality)
         {
             String m_strStep = "Start";
+            ImagXpress ix = null;
+            ImageX image = null;
 
             try
             {
@@ -822,7 +833,7 @@ namespace Evreria.IPSLib
                 // Unlock the ImagXpress SDK.
                 //
                 m_strStep = "Licensing";
-                ImagXpress ix = new ImagXpress();
+                ix = new ImagXpress();
                 ix.Licensing.UnlockRuntime(UnlockCode1,
                                             UnlockCode2,
                                             UnlockCode3,
@@ -831,7 +842,7 @@ namespace Evreria.IPSLib
                 //
                 // Load the image
                 //
-                ImageX image = ImageX.FromFile(ix, pFileName);
+                image = ImageX.FromFile(ix, pFileName);
 
                 //
                 // Invoke the deskew functions on the ImageX object.
@@ -864,6 +875,11 @@ namespace Evreria.IPSLib
             catch (Exception e)
             {
                 throw new ClsException(e, ClsIpsGlobal.Rm.GetMessage("StartImagingFailed"), m_strStep);
+            }
+            finally
+            {
+                if (image != null) image.Dispose();
+                if (ix != null) ix.Dispose();
             }
         }
 

@@ -87,6 +87,7 @@ namespace Evreria.IPSLib
                 currentMethod = "set processor";
                 processor = new Processor(imagXpress, image);
 
+                processor.Image.ImageXData.Resolution.Units = GraphicsUnit.Millimeter;
                 SizeF resolution = processor.Image.Resolution.Dimensions;
 
                 // Treats the resolution height as dots per millimetre and divides by inches per
@@ -94,9 +95,9 @@ namespace Evreria.IPSLib
                 // truncates to 300.
                 int processorDpi = (int)(resolution.Height / 0.0393);
 
-                // When the current DPI already matches, the file is left untouched and never
-                // rewritten.
-                if (processorDpi != dpiSource)
+                // When the current DPI already matches, or the image has none, the file is left
+                // untouched and never rewritten.
+                if (processorDpi != 0 && processorDpi != dpiSource)
                 {
                     //use an integer type for resize 
                     System.Drawing.Size newSize = new System.Drawing.Size();

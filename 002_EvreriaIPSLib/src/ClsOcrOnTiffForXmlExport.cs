@@ -225,16 +225,16 @@ namespace Evreria.IPSLib
                 // builds the name from a cleaned path, and only that branch sets tStep.
                 try
                 {
-                    sXmlFileName = Path.GetDirectoryName(sImgPath) + Path.DirectorySeparatorChar +
-                        Path.GetFileNameWithoutExtension(sImgPath) + ".Xml";
+                    sXmlFileName = Path.Combine(Path.GetDirectoryName(sImgPath),
+                        Path.GetFileNameWithoutExtension(sImgPath) + ".Xml");
 
                 }
                 catch
                 {
                     tStep = "RemoveIllegalFileChars";
                     sXmlFileName =
-                        Path.GetDirectoryName(ClsPathTools.RemoveIllegalFileChars(sImgPath)) + Path.DirectorySeparatorChar +
-                            Path.GetFileNameWithoutExtension(ClsPathTools.RemoveIllegalFileChars(sImgPath)) + ".Xml";
+                        Path.Combine(Path.GetDirectoryName(ClsPathTools.RemoveIllegalFileChars(sImgPath)),
+                            Path.GetFileNameWithoutExtension(ClsPathTools.RemoveIllegalFileChars(sImgPath)) + ".Xml");
                 }
 
                 // An existing XML file short-circuits the whole run: no OCR, no temp files, and
@@ -356,7 +356,7 @@ namespace Evreria.IPSLib
                 var doc = mEngine.CreateExporter();
 
                 //Exportieren aller Seiten in eine XML Datei mit den Abbyy-eigenen Tags
-                doc.ExportPagesEx(FREngine.FileExportFormatEnum.FEF_XML, Path.ChangeExtension(sImgPath, "Xml"), 0, this, par);
+                doc.ExportPagesEx(FREngine.FileExportFormatEnum.FEF_XML, sXmlFileName, 0, this, par);
 
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
@@ -389,6 +389,11 @@ namespace Evreria.IPSLib
                 // rethrown.
                 Log("Exception: " + oex.Message);
                 throw oex;
+            }
+            finally
+            {
+                // The split pages and layouts of this run are also deleted when it fails.
+                if (mPageFiles != null) CleanUp();
             }
         }
 

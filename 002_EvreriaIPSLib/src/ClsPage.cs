@@ -1180,25 +1180,26 @@ namespace Evreria.IPSLib
         )
         {
             string sMethod = "Start";
+            ImagXpress xpress = null;
+            ImageX iXlImage = null;
             try
             {
                 if (string.IsNullOrEmpty(pJPGFile))
                     throw new ClsExplicitException(ClsIpsGlobal.Rm.GetMessage("NullReference", "pJPGFile"), sMethod);
 
                 sMethod = "Licensing";
-                ImagXpress xpress = new ImagXpress();
+                xpress = new ImagXpress();
                 xpress.Licensing.UnlockRuntime(1908224323, 373676816, 1341834559, 9743);
 
-                ImageX iXlImage = ImageX.FromFile(xpress, pJPGFile);
+                iXlImage = ImageX.FromFile(xpress, pJPGFile);
                 SaveOptions saveOptions = new SaveOptions();
 
                 saveOptions.Format = ImageXFormat.Tiff;
                 saveOptions.Tiff.Compression = Compression.Group4Fax;
 
 
-                // For a bare file name with no folder, GetDirectoryName returns an empty string,
-                // so the path becomes a separator followed by the name.
-                string sPath = Path.GetDirectoryName(pJPGFile) + Path.DirectorySeparatorChar;
+                // A bare file name with no folder stands in the current folder.
+                string sPath = Path.GetDirectoryName(Path.GetFullPath(pJPGFile)) + Path.DirectorySeparatorChar;
                 string sTiffFile = Path.GetFileNameWithoutExtension(pJPGFile) + ".TIF";
 
 
@@ -1218,6 +1219,11 @@ namespace Evreria.IPSLib
             catch (System.Exception exc)
             {
                 throw new ClsException(exc, ClsIpsGlobal.Rm.GetMessage("UnhandledException"), sMethod);
+            }
+            finally
+            {
+                if (iXlImage != null) iXlImage.Dispose();
+                if (xpress != null) xpress.Dispose();
             }
         }
 

@@ -125,6 +125,7 @@ namespace Evreria.IPSLib
                     // The stream is rewound so the filtered image replaces the content from
                     // position 0.
                     pMediumStream.Seek(0, System.IO.SeekOrigin.Begin);
+                    pMediumStream.SetLength(0);
                     //save the despeckled image
                     strTrace = "Save";
                     iXContents.SaveStream(pMediumStream, saveOptions);
@@ -254,6 +255,7 @@ namespace Evreria.IPSLib
                     // The stream is rewound so the filtered image is written from the start of the
                     // stream.
                     pMediumStream.Seek(0, System.IO.SeekOrigin.Begin);
+                    pMediumStream.SetLength(0);
                     //save the filtered image
                     strTrace = "Save";
                     iXContents.SaveStream(pMediumStream, saveOptions);
@@ -376,6 +378,7 @@ namespace Evreria.IPSLib
                     saveOptions.Tiff.MultiPage = false;
                     // The stream is rewound so the result is written from the start.
                     pMediumStream.Seek(0, System.IO.SeekOrigin.Begin);
+                    pMediumStream.SetLength(0);
                     //save the despeckled image
                     strTrace = "Save";
                     iXContents.SaveStream(pMediumStream, saveOptions);

@@ -85,9 +85,10 @@ namespace Evreria.IPSLib
                 strMethodName = "Create ImageX Processor";
                 Processor = new Accusoft.ImagXpressSdk.Processor(ImagXpress, ImageX);
 
-                // Both distances come from the horizontal resolution read before the units change
-                // below. That single value also serves the top and bottom bands, which run
-                // vertically.
+                // Both distances come from the horizontal resolution in dots per millimetre, so
+                // they are 5 mm and 10 mm. That single value also serves the top and bottom bands,
+                // which run vertically.
+                ImageX.Resolution.Units = GraphicsUnit.Millimeter;
                 LastInchToIgnore = (int)Math.Round(ImageX.HorizontalResolution() * 5.0F);
                 DetectedBlobWidth = (int)Math.Round(ImageX.HorizontalResolution() * 10.0F);
 
@@ -376,6 +377,7 @@ namespace Evreria.IPSLib
                             // The stream is rewound again because loading left its position at the
                             // end of the image.
                             pMediumStream.Seek(0, System.IO.SeekOrigin.Begin);
+                            pMediumStream.SetLength(0);
 
                             strMethodName = "Save image";
                             ImageX.SaveStream(pMediumStream, SaveOptions);
@@ -487,6 +489,7 @@ namespace Evreria.IPSLib
 
 				// Same derivation as the stream overload. Any change here has to be kept in step
 				// with it.
+				ImageX.Resolution.Units = GraphicsUnit.Millimeter;
 				LastInchToIgnore = (int)Math.Round(ImageX.HorizontalResolution() * 5.0F);
 				DetectedBlobWidth = (int)Math.Round(ImageX.HorizontalResolution() * 10.0F);
 

@@ -138,9 +138,10 @@ namespace Evreria.IPSLib
                             vpiSaveOptions1.Jpeg.SubSampling = Accusoft.ImagXpressSdk.SubSampling.YOnly;
                         }
 
-                        // Rewinds again, because the load left the position at the end. The save
-                        // then writes from position 0 over the original bytes.
+                        // Rewinds again, because the load left the position at the end, and empties
+                        // the stream, so the save replaces the original bytes.
                         pMediumStream.Seek(0, SeekOrigin.Begin);
+                        pMediumStream.SetLength(0);
                         vcsMethodName = "Save image";
 
                         vpiImage1.SaveStream(pMediumStream, vpiSaveOptions1);
@@ -265,6 +266,7 @@ namespace Evreria.IPSLib
 
                         // Rewinds the stream so the processed page is written from position 0.
                         pMediumStream.Seek(0, SeekOrigin.Begin);
+                        pMediumStream.SetLength(0);
                         vcsMethodName = "Save image";
                         vpiImage1.SaveStream(pMediumStream, vpiSaveOptions1);
                     }
@@ -373,6 +375,7 @@ namespace Evreria.IPSLib
                 // MethodFailed.
                 vcResults = new string[pCount];
                 vcRotation = 0;
+                ImageX vpiOriginal = vpiImage1.Copy();
 
                 for (i = 0; i < pCount; i++)
                 {
@@ -397,9 +400,11 @@ namespace Evreria.IPSLib
 
                     vcsMethodName = "Rotate";
 
-                    // The processor keeps working on the same image, so every pass rotates the
-                    // result of the previous pass again.
-                    vpProcessor1.Rotate(pRotation);
+                    // Each copy is turned from the page as loaded, by the angle its name carries.
+                    vpiImage1.Dispose();
+                    vpiImage1 = vpiOriginal.Copy();
+                    vpProcessor1.Image = vpiImage1;
+                    vpProcessor1.Rotate(vcRotation);
 
                     // Resizes to the image's own current width and height using StandardResize.
                     vpProcessor1.Resize(new System.Drawing.Size(vpiImage1.ImageXData.Width, vpiImage1.ImageXData.Height), Accusoft.ImagXpressSdk.ResizeType.StandardResize);
@@ -499,6 +504,7 @@ namespace Evreria.IPSLib
                     // The paths are stored by index, so vcResults[i] matches the _i_ in the name.
                     vcResults[i] = vcNewFile;
                 }
+                vpiOriginal.Dispose();
                 //Dispose the resources.
                 if (vpProcessor1 != null)
                     vpProcessor1.Dispose();
@@ -583,6 +589,7 @@ namespace Evreria.IPSLib
 
                 vcResults = new string[pCount];
                 vcRotation = 0;
+                ImageX vpiOriginal = vpiImage1.Copy();
 
                 // Same angle sequence as the stream version. For example, pRotation 90 with auto
                 // increment gives 90, 180, 270, 360, then 0 in the names.
@@ -599,8 +606,11 @@ namespace Evreria.IPSLib
 
                     vcsMethodName = "Rotate";
 
-                    // Each pass rotates the image left by the previous pass again.
-                    vpProcessor1.Rotate(pRotation);
+                    // Each copy is turned from the page as loaded, by the angle its name carries.
+                    vpiImage1.Dispose();
+                    vpiImage1 = vpiOriginal.Copy();
+                    vpProcessor1.Image = vpiImage1;
+                    vpProcessor1.Rotate(vcRotation);
 
                     vpProcessor1.Resize(new System.Drawing.Size(vpiImage1.ImageXData.Width, vpiImage1.ImageXData.Height), Accusoft.ImagXpressSdk.ResizeType.StandardResize);
 
@@ -686,6 +696,7 @@ namespace Evreria.IPSLib
                     vpiImage1.Save(vcNewFile, vpiSaveOptions1);
                     vcResults[i] = vcNewFile;
                 }
+                vpiOriginal.Dispose();
                 //Dispose the resources.
                 if (vpProcessor1 != null)
                     vpProcessor1.Dispose();

@@ -100,9 +100,9 @@ namespace Evreria.IPSLib{
                     if (img.ImageXData.Format == Accusoft.ImagXpressSdk.ImageXFormat.Jpeg)
                         saveOptions.Jpeg.Progressive = true;
 
-                    // Rewind so the scaled image overwrites the original bytes from the start of
-                    // the same stream.
+                    // Rewind and empty the stream so the scaled image replaces the original bytes.
                     pMediumStream.Seek(0, System.IO.SeekOrigin.Begin);
+                    pMediumStream.SetLength(0);
 					step = "Save image";
 					img.SaveStream(pMediumStream, saveOptions);
 			  		
@@ -391,6 +391,7 @@ namespace Evreria.IPSLib{
                         // Rewind before writing so the scaled image replaces the stream content
                         // from position 0.
                         pMediumStream.Seek(0, System.IO.SeekOrigin.Begin);
+                        pMediumStream.SetLength(0);
 						// Grafik in stream schreiben
 						step = "Save";
                         img.SaveStream(pMediumStream, saveOptions);
@@ -618,8 +619,10 @@ namespace Evreria.IPSLib{
 			
 				// Grafik &uuml;ber Stream speichern
 				step = "Save";
-                // First pass: the unscaled image is converted to JPEG and written over the stream.
-                // Scaling therefore always works on JPEG data, even for TIFF input.
+                // First pass: the unscaled image is converted to JPEG and replaces the stream's
+                // content. Scaling therefore always works on JPEG data, even for TIFF input.
+                pMediumStream.Seek(0, System.IO.SeekOrigin.Begin);
+                pMediumStream.SetLength(0);
                 img.SaveStream(pMediumStream, saveOptions);
 
                 // als JPEG zurückholen
@@ -629,6 +632,7 @@ namespace Evreria.IPSLib{
                 step = "Load";
                 // Reload the JPEG that was just written, so that the dimensions and pixels used
                 // for scaling come from the converted image.
+                img.Dispose();
                 img = Accusoft.ImagXpressSdk.ImageX.FromStream(imagX, pMediumStream);
 
 				// Ermitteln der Orginalgr&ouml;&szlig;e
@@ -679,6 +683,7 @@ namespace Evreria.IPSLib{
 
                         // Second pass: rewind again so the scaled JPEG replaces the converted one.
                         pMediumStream.Seek(0, System.IO.SeekOrigin.Begin);
+                        pMediumStream.SetLength(0);
 						// Grafik in stream schreiben
 						step = "Save";
                         img.SaveStream(pMediumStream, saveOptions);
@@ -771,6 +776,7 @@ namespace Evreria.IPSLib{
 				step = "Load";
 				// Reload from the file so that scaling works on the JPEG just written rather than
 				// on the original data.
+				img.Dispose();
 				img = Accusoft.ImagXpressSdk.ImageX.FromFile(imagX,pFileName);
 
 				// Ermitteln der Orginalgr&ouml;&szlig;e

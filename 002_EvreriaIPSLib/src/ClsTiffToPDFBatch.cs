@@ -62,6 +62,10 @@ namespace Evreria.IPSLib
                 System.IO.Directory.CreateDirectory(mDirTmpLayouts);
             }
             mImgPath = mImgPath + Path.DirectorySeparatorChar + @"Images";
+            if (!System.IO.Directory.Exists(mImgPath))
+            {
+                System.IO.Directory.CreateDirectory(mImgPath);
+            }
         }
 
         /// <summary>
@@ -74,6 +78,14 @@ namespace Evreria.IPSLib
 
         public void Start()
         {
+            // A worker that is still ending after Stop is waited for, so only one runs, and the
+            // flag is set before the worker starts, so a Stop right after Start is kept.
+            if (this.mThOCR != null)
+            {
+                this.mRun = false;
+                this.mThOCR.Join();
+            }
+            this.mRun = true;
             ThreadStart lTh = new ThreadStart(this.Run);
 
             this.mThOCR = new Thread(lTh);
@@ -88,7 +100,6 @@ namespace Evreria.IPSLib
             if (uRet != 0)
                 throw new Exception("Error on creating the engine.");
 
-            this.mRun = true;
             // Each pass rebuilds the list from scratch and then sleeps 2 s. Files added during a
             // pass are picked up on the next pass.
             while (this.mRun)
@@ -109,7 +120,15 @@ namespace Evreria.IPSLib
 
                     mCurrImage = i;
 
-                    this.OCRImg(this.mAlTIFs[i].ToString());
+                    try
+                    {
+                        this.OCRImg(this.mAlTIFs[i].ToString());
+                    }
+                    catch (Exception)
+                    {
+                        // OCRImg has logged the error; the image is renamed like the others, so
+                        // the batch goes on and does not try it again.
+                    }
 
                     // This is checked before the rename, so an image interrupted by Stop keeps its
                     // ".tif" name and is processed again on a later run.
@@ -120,10 +139,13 @@ namespace Evreria.IPSLib
                     }
 
                     // The file is renamed even when OCRImg skipped it because its PDF already
-                    // existed, so such images are not found again.
-                    File.Move(this.mAlTIFs[i].ToString(),
-                        Path.GetDirectoryName(this.mAlTIFs[i].ToString()) + Path.DirectorySeparatorChar + 
-                        Path.GetFileNameWithoutExtension(this.mAlTIFs[i].ToString()) + @".tuff");
+                    // existed, so such images are not found again. A ".tuff" left by an earlier
+                    // image of the same name is replaced.
+                    string lDone = Path.GetDirectoryName(this.mAlTIFs[i].ToString()) + Path.DirectorySeparatorChar +
+                        Path.GetFileNameWithoutExtension(this.mAlTIFs[i].ToString()) + @".tuff";
+                    if (File.Exists(lDone))
+                        File.Delete(lDone);
+                    File.Move(this.mAlTIFs[i].ToString(), lDone);
 
                     i += 1;
                 }

@@ -293,6 +293,8 @@ namespace Evreria.IPSLib
                 // PrepareImage writes one file per page into TmpPages and returns their paths.
                 // Layout names come from these files, so they must stay until CleanUp.
                 mPageFiles = mEngine.PrepareImage(sImgPath, mDirTmpPages, null, -1, null, ref mDocInfo);
+                // No display images in this run: an earlier run's list must not be used.
+                mPageJpegFiles = null;
 
                 DateTime dtTotalStart = DateTime.Now;
                 for (int i = 0; i < mPageFiles.Count; i++)
@@ -423,6 +425,8 @@ namespace Evreria.IPSLib
 
                 progressState = "CreateStringsCollection";
                 mPageFiles = mEngine.CreateStringsCollection();
+                // No display images in this run: an earlier run's list must not be used.
+                mPageJpegFiles = null;
 
                 DateTime dtTotalStart = DateTime.Now;  // Total Start
                 for (int z = 0; z < pImgPaths.Length; z++)
@@ -868,8 +872,8 @@ namespace Evreria.IPSLib
                         File.Delete(mDirTmpLayouts + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(mPageFiles.Item(i)) + ".lay");
                     }
 
-                    // Delete tiff temp file
-                    if (File.Exists(mPageFiles.Item(i)))
+                    // Delete tiff temp file; the caller's own images of the array overloads stay
+                    if (File.Exists(mPageFiles.Item(i)) && mPageFiles.Item(i).StartsWith(mDirTmpPages))
                     {
                         try
                         {
@@ -883,7 +887,7 @@ namespace Evreria.IPSLib
                     // Delete jpeg temp file
                     if (mPageJpegFiles != null)
                     {
-                        if (File.Exists(mPageJpegFiles.Item(i)))
+                        if (File.Exists(mPageJpegFiles.Item(i)) && mPageJpegFiles.Item(i).StartsWith(mDirTmpPages))
                         {
                             try
                             {

@@ -377,7 +377,8 @@ namespace Accusoft.ImagXpressSdk
                 SaveStream(stream, pOptions);
         }
 
-        /// <summary>Writes the image to the stream, from its start, in the format of the options.</summary>
+        /// <summary>Writes the image to the stream at its position, in the format of the options; a
+        /// multi-page TIFF save rewrites the TIFF the stream holds with the page appended.</summary>
         public void SaveStream(Stream pStream, SaveOptions pOptions)
         {
             byte[] bytes;
@@ -392,6 +393,7 @@ namespace Accusoft.ImagXpressSdk
                         pStream.Position = 0;
                         pStream.CopyTo(existing);
                         pages.AddRange(TiffCodec.ReadAll(existing.ToArray()));
+                        pStream.Position = 0;
                     }
                     pages.Add(this);
                     bytes = TiffCodec.Write(pages, pages.Count > 1 ? Compression.Unknown : pOptions.Tiff.Compression);
@@ -413,14 +415,7 @@ namespace Accusoft.ImagXpressSdk
                 default:
                     throw new ImagXpressException("Saving as " + pOptions.Format + " is not supported.");
             }
-            if (pStream.CanSeek)
-            {
-                pStream.Position = 0;
-                pStream.SetLength(0);
-            }
             pStream.Write(bytes, 0, bytes.Length);
-            if (pStream.CanSeek)
-                pStream.Position = 0;
         }
 
         private byte[] GdiWrite(ImageXFormat pFormat)

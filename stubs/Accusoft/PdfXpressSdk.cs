@@ -39,11 +39,18 @@ namespace Accusoft.PdfXpressSdk
         private readonly PdfXpress mOwner;
         internal DocumentCollection(PdfXpress pOwner) { mOwner = pOwner; }
 
-        public new int Add(Document pDocument) { base.Add(pDocument); return Count - 1; }
+        private bool mDisposed;
+
+        public new int Add(Document pDocument)
+        {
+            if (mDisposed) throw new ObjectDisposedException("DocumentCollection");
+            base.Add(pDocument);
+            return Count - 1;
+        }
 
         public int Add(string pFileName) { return Add(new Document(mOwner, new OpenOptions { Filename = pFileName })); }
 
-        public void Dispose() { Clear(); }
+        public void Dispose() { Clear(); mDisposed = true; }
     }
 
     public class PdfXpress : IDisposable
