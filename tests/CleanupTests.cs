@@ -262,7 +262,7 @@ namespace Evreria.Tests
             using (MemoryStream stream = ImageFiles.Stream(ImageFiles.Tiff(File("auto2.tif"), 200, true, bordered)))
             {
                 new ClsAutoCrop(null, null).Execute(stream, 2, 90, "m", "d");
-                Assert.Equal(500, ImageFiles.ReadTiffBytes(stream.ToArray()).Single().Width);
+                Assert.Equal(System.IO.File.ReadAllBytes(auto), stream.ToArray());
             }
         }
     }

@@ -148,6 +148,7 @@ namespace Evreria.Tests
             using (MemoryStream stream = ImageFiles.Stream(tiff))
             {
                 new ClsConvertTIFFToJPEG().Execute(stream, 20, 20, true, 0, false, false, ClsConvertTools.BitPerPixel.Bpp24, mLog);
+                Assert.Equal(0xFF, stream.ToArray()[0]);
                 using (Bitmap jpeg = new Bitmap(stream))
                 {
                     Assert.Equal(new Size(300, 300), jpeg.Size);
@@ -222,7 +223,10 @@ namespace Evreria.Tests
 
             using (MemoryStream stream = ImageFiles.Stream(ImageFiles.Tiff(File("s.tif"), 300, true, ImageFiles.Page(400, 200))))
             {
+                // The stream holds just the scaled image, as the file form writes it.
                 new ClsScale().Execute(25, stream, "m", "d");
+                new ClsScale().Execute(25, File("s.tif"), "m", "d");
+                Assert.Equal(System.IO.File.ReadAllBytes(File("s.tif")), stream.ToArray());
                 Assert.Equal(100, ImageFiles.ReadTiffBytes(stream.ToArray()).Single().Width);
                 new ClsScale().Execute(50, 50, stream);
                 Assert.Equal(50, ImageFiles.ReadTiffBytes(stream.ToArray()).Single().Width);

@@ -94,6 +94,7 @@ namespace Evreria.IPSLib
                     lLen = (int)lAssemblyStream.Length;
                     lArr = new byte[lLen];
                     lAssemblyStream.Read(lArr, 0, lLen);
+                    lAssemblyStream.Dispose();
                     lFs = File.Create(lWorkingFolder);
                     using (lFs)
                     {

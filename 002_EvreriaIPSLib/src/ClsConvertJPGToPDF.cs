@@ -78,21 +78,23 @@ namespace Evreria.IPSLib {
                 if (_LogManager != null)
                     _LogManager.Log(new ClsException(new Exception("Load image:" + System.DateTime.Now.ToString())), ClsLogging.enEntryTyp.Information, 0);
 
-                proc = "Load";
-                ImageX loadedimageX1 = ImageX.FromFile(ImagXpressImageX, pFileName);
+                ImageX loadedimageX1 = null;
+                Processor ImageXProcessor1 = null;
 
-
-                if (_LogManager != null)
-                    _LogManager.Log(new ClsException(new Exception("Create processor:" + System.DateTime.Now.ToString())), ClsLogging.enEntryTyp.Information, 0);
-
-                proc = "Create ImageX Processor";
-
-                Processor ImageXProcessor1 = new Processor(ImagXpressImageX);
-
-			    // The finally block below runs whether the save succeeds or fails. It releases the
-			    // processor, the image and the ImagXpress instance.
+			    // The finally block below runs whether the load or the save succeeds or fails. It
+			    // releases the processor, the image and the ImagXpress instance.
 			    try 
 			    {
+                    proc = "Load";
+                    loadedimageX1 = ImageX.FromFile(ImagXpressImageX, pFileName);
+
+
+                    if (_LogManager != null)
+                        _LogManager.Log(new ClsException(new Exception("Create processor:" + System.DateTime.Now.ToString())), ClsLogging.enEntryTyp.Information, 0);
+
+                    proc = "Create ImageX Processor";
+
+                    ImageXProcessor1 = new Processor(ImagXpressImageX);
 				    
 				    SaveOptions options;
                     

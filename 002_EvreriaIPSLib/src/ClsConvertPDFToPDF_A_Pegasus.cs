@@ -276,6 +276,12 @@ namespace Evreria.IPSLib
             {
                 throw new ClsException(ex, ClsIpsGlobal.Rm.GetMessage("ConvertPDFToPDF_AFailed", pPdfFile, pMediumName, pDocumentName), aCurrentObjectName);
             }
+            finally
+            {
+                // Also after an error, this call's ImagXpress is released and the source PDF let go.
+                if (imagXpress != null) imagXpress.Dispose();
+                if (this.mPdfXpress != null) this.mPdfXpress.Documents.Clear();
+            }
         }
 
         //***************************************************************************************

@@ -54,13 +54,13 @@ namespace Evreria.IPSLib
 				lErrPos = "Licensing";
 				lImagXpress1 = new ImagXpress();
 				lImagXpress1.Licensing.UnlockRuntime(cUnlockCode1, cUnlockCode2, cUnlockCode3, cUnlockCode4);
-				lErrPos = "Load";
-				lTiffImg = ImageX.FromFile(lImagXpress1, pFileName);
-				lErrPos = "Create ImageX Processor";
-				lImgXProcessor = new Processor(lImagXpress1);
  
 				try
 				{
+					lErrPos = "Load";
+					lTiffImg = ImageX.FromFile(lImagXpress1, pFileName);
+					lErrPos = "Create ImageX Processor";
+					lImgXProcessor = new Processor(lImagXpress1);
 					lErrPos = "CreateSaveOptions";
 					SaveOptions lSaveOptions = new SaveOptions();
 					lSaveOptions.Format = ImageXFormat.Pdf;

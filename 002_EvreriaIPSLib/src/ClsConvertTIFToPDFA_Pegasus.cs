@@ -96,6 +96,7 @@ namespace Evreria.IPSLib
         public void Execute(string[] pFiles, string pPdfFileName)
         {
             string methodName = "Start";
+            string iccProfileName = null;
             try
             {
                 if (pFiles == null)
@@ -104,9 +105,9 @@ namespace Evreria.IPSLib
                 if (string.IsNullOrEmpty(pPdfFileName))
                     throw new Evreria.Exceptions.ClsExplicitException(ClsIpsGlobal.Rm.GetMessage("NullReference", "pPdfFile"), methodName);
 
-                // The profile sits in the output folder under a fixed name, so two conversions
-                // into the same folder share one profile path.
-                string iccProfileName = System.IO.Path.GetDirectoryName(pPdfFileName) + System.IO.Path.DirectorySeparatorChar + "sRGB_IEC61966-2-1_withBPC.icc";
+                // The profile sits in the output folder under a name taken from the PDF's, so
+                // conversions into the same folder each have their own profile file.
+                iccProfileName = System.IO.Path.GetDirectoryName(pPdfFileName) + System.IO.Path.DirectorySeparatorChar + System.IO.Path.GetFileName(pPdfFileName) + ".sRGB_IEC61966-2-1_withBPC.icc";
 
 
 
@@ -118,18 +119,6 @@ namespace Evreria.IPSLib
 
                 methodName = "Start";
                 Start(pFiles, pPdfFileName,iccProfileName);
-
-
-                // The profile is deleted only after Start returns, because the PDF/A conversion
-                // reads it from disk.
-                if (System.IO.File.Exists(iccProfileName))
-                {
-                    methodName = "Delete icc file";
-                    System.IO.File.Delete(iccProfileName);
-                }
-
-
-
             }
             catch (Evreria.Exceptions.ClsExplicitException ex)
             {
@@ -144,6 +133,16 @@ namespace Evreria.IPSLib
             catch (Exception ex)
             {
                 throw new Evreria.Exceptions.ClsException(ex, ClsIpsGlobal.Rm.GetMessage("MethodFailed", "Evreria.IPSLib.ClsConvertTIFToPDFA_Pegasus.Execute(string[], string)"), methodName);
+            }
+            finally
+            {
+                // The profile is deleted once Start has returned or failed, because the PDF/A
+                // conversion reads it from disk.
+                if (iccProfileName != null && System.IO.File.Exists(iccProfileName))
+                {
+                    methodName = "Delete icc file";
+                    System.IO.File.Delete(iccProfileName);
+                }
             }
         }
 

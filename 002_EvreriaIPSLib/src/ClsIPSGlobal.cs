@@ -90,11 +90,12 @@ namespace Evreria.IPSLib
 				if (sLogMgr == null)
 				{
 					// Entries go to the event log and not to a file, and messages per entry are
-					// not limited.
-					sLogMgr = new ClsLogManager();
-				    sLogMgr.LoggingInEvent = true;
-				    sLogMgr.LoggingInFile = false;
-					sLogMgr.UnlimitedLogMessagesPerEntry = true;
+					// not limited. The manager is shared only once these options are set.
+					ClsLogManager lLogMgr = new ClsLogManager();
+				    lLogMgr.LoggingInEvent = true;
+				    lLogMgr.LoggingInFile = false;
+					lLogMgr.UnlimitedLogMessagesPerEntry = true;
+					sLogMgr = lLogMgr;
 				}
 				return sLogMgr;
 			}

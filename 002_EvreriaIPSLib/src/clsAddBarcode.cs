@@ -88,11 +88,16 @@ namespace Evreria.IPSLib
                 ImagXpress1.Licensing.UnlockRuntime(
                     0, 0, 0, 0);
 
-                Accusoft.ImagXpressSdk.ImageX ImageX1 = Accusoft.ImagXpressSdk.ImageX.FromFile(ImagXpress1, pFileName);
-                Accusoft.ImagXpressSdk.Processor Processor1 = new Accusoft.ImagXpressSdk.Processor(ImagXpress1, ImageX1);
+                Accusoft.ImagXpressSdk.ImageX ImageX1 = null;
+                Accusoft.ImagXpressSdk.Processor Processor1 = null;
+                Accusoft.ImagXpressSdk.ImageX vBarcodeImage = null;
+                Accusoft.ImagXpressSdk.Processor vBarcodeProcessor = null;
 
                 try
                 {
+                    ImageX1 = Accusoft.ImagXpressSdk.ImageX.FromFile(ImagXpress1, pFileName);
+                    Processor1 = new Accusoft.ImagXpressSdk.Processor(ImagXpress1, ImageX1);
+
                     // check if image is binary or grayscale
                     int vBitsPerPixel = ImageX1.ImageXData.BitsPerPixel;
 
@@ -167,8 +172,10 @@ namespace Evreria.IPSLib
                     vCodeIn.paintBarcode(vGraphics);
                     currMethod = "saveToFile";
                     vCodeIn.saveToFile(vBarcodefilename, "GIF");
-                    Accusoft.ImagXpressSdk.ImageX vBarcodeImage = Accusoft.ImagXpressSdk.ImageX.FromFile(ImagXpress1, vBarcodefilename);
-                    Accusoft.ImagXpressSdk.Processor vBarcodeProcessor = new Accusoft.ImagXpressSdk.Processor(ImagXpress1, vBarcodeImage);
+                    vGraphics.Dispose();
+                    vMemoryImage.Dispose();
+                    vBarcodeImage = Accusoft.ImagXpressSdk.ImageX.FromFile(ImagXpress1, vBarcodefilename);
+                    vBarcodeProcessor = new Accusoft.ImagXpressSdk.Processor(ImagXpress1, vBarcodeImage);
                     currMethod = "set MemoryImage";
 
                     // Only 1-bit pages get a black-and-white barcode, so the merged area keeps the
@@ -194,10 +201,10 @@ namespace Evreria.IPSLib
                         Accusoft.ImagXpressSdk.ResizeType.Standard);
 
                     currMethod = "Area";
-                    // Min clamps the start to the page size, and the -1 shifts it by one pixel.
-                    // Example: x = 2079 on a 2480-wide page gives a left edge of 2078.
+                    // Min clamps the start to the page size. Example: x = 2079 on a 2480-wide page
+                    // gives a left edge of 2079.
                     var vArea = new System.Drawing.RectangleF(
-                        (float)(Math.Min(vStartPoint.iX, ImageX1.ImageXData.Width) - 1), (float)(Math.Min(vStartPoint.iY, ImageX1.ImageXData.Height) - 1),
+                        (float)(Math.Min(vStartPoint.iX, ImageX1.ImageXData.Width)), (float)(Math.Min(vStartPoint.iY, ImageX1.ImageXData.Height)),
                         (float)(vSize.iX), (float)(vSize.iY));
                     Processor1.SetArea(vArea);
 
@@ -266,8 +273,10 @@ namespace Evreria.IPSLib
                 }
                 finally
                 {
-                    // The finally block releases the page objects even when a step throws.
+                    // The finally block releases the page and barcode objects even when a step throws.
                     currMethod = "Dispose 2";
+                    if (vBarcodeProcessor != null) vBarcodeProcessor.Dispose();
+                    if (vBarcodeImage != null) vBarcodeImage.Dispose();
                     if (Processor1 != null) Processor1.Dispose();
                     if (ImageX1 != null) ImageX1.Dispose();
                     if (ImagXpress1 != null) ImagXpress1.Dispose();
