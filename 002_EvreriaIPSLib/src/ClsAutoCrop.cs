@@ -33,6 +33,9 @@ namespace Evreria.IPSLib
         public void Execute(Stream pMediumStream, int pCropBorderType, int pCropColorPercentage, string pMediumName, string pDocumentName)
         {   //Automatiches Beschneiden eines Bildes
             string sMethodName = "Start";
+            ImagXpress ImagXpress1 = null;
+            ImageX ImageYold = null;
+            Processor processor1 = null;
             try
             {
                 if (pMediumStream == null)
@@ -40,17 +43,17 @@ namespace Evreria.IPSLib
                         (ClsIpsGlobal.Rm.GetMessage("NullReference", "pMediumStream"), sMethodName);
 
                 sMethodName = "Licensing";
-                ImagXpress ImagXpress1 = new ImagXpress();
+                ImagXpress1 = new ImagXpress();
                 ImagXpress1.Licensing.UnlockRuntime(1908224323, 373676816, 1341834559, 9743);
 
                 // The stream is rewound before loading so a caller that has already read or
                 // written it still gets the whole image.
                 pMediumStream.Seek(0, SeekOrigin.Begin);
                 sMethodName = "Load";
-                ImageX ImageYold = ImageX.FromStream(ImagXpress1, pMediumStream);
+                ImageYold = ImageX.FromStream(ImagXpress1, pMediumStream);
 
                 sMethodName = "Create ImageX Processor";
-                Processor processor1 = new Processor(ImagXpress1, ImageYold);
+                processor1 = new Processor(ImagXpress1, ImageYold);
                 try
                 {
                     sMethodName = "Get CropType";
@@ -190,6 +193,13 @@ namespace Evreria.IPSLib
             {
                 throw new ClsException(genEx, ClsIpsGlobal.Rm.GetMessage
                    ("MethodFailed", "Evreria.IPSLib.ClsAutoCrop.Execute"), sMethodName);
+            }
+            finally
+            {
+                // Also when loading the stream or creating the processor fails.
+                if (processor1 != null) processor1.Dispose();
+                if (ImageYold != null) ImageYold.Dispose();
+                if (ImagXpress1 != null) ImagXpress1.Dispose();
             }
         }
         //pCropBorderType: 0=Entfernt Ränder die nicht mindestens einen Bildpunkt haben

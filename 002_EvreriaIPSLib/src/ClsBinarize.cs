@@ -270,8 +270,8 @@ namespace Evreria.IPSLib
                     #endregion
                 }
 
-                // Release happens only on success here; failures inside Binarize release the
-                // objects in their own catch blocks.
+                // Release happens here on success; failures inside Binarize release the objects in
+                // their own catch blocks, and the finally below covers every other failure.
                 LocalCurrentMethod = "DisposeProcessor";
                 //destroy processor object
                 _objImageProcessor.Dispose();
@@ -295,6 +295,13 @@ namespace Evreria.IPSLib
             catch (Exception _e)
             {
                 throw (new ClsException(_e, ClsIpsGlobal.Rm.GetMessage("MethodFailed", "IPSLib.ClsBinarize.ExecuteBinarize"), LocalCurrentMethod));
+            }
+            finally
+            {
+                // Also on the error paths that the catches above do not release.
+                if (_objImageProcessor != null) _objImageProcessor.Dispose();
+                if (_objImageX != null) _objImageX.Dispose();
+                if (_objImagXpress != null) _objImagXpress.Dispose();
             }
         }
 
@@ -542,6 +549,13 @@ namespace Evreria.IPSLib
             catch (Exception _e)
             {
                 throw (new ClsException(_e, ClsIpsGlobal.Rm.GetMessage("MethodFailed", "IPSLib.ClsBinarize.ExecuteBinarize"), LocalCurrentMethod));
+            }
+            finally
+            {
+                // Also on the error paths that the catches above do not release.
+                if (_objImageProcessor != null) _objImageProcessor.Dispose();
+                if (_objImageX != null) _objImageX.Dispose();
+                if (_objImagXpress != null) _objImagXpress.Dispose();
             }
         }
     }

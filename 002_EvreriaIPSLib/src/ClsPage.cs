@@ -233,6 +233,9 @@ namespace Evreria.IPSLib
                 )
         {
             string sMethod = "Start";
+            ImagXpress cIPress = null;
+            ImageX cImageX1 = null;
+            Processor cImageProcessor = null;
             try
             {
 
@@ -243,7 +246,7 @@ namespace Evreria.IPSLib
                 }
 
                 sMethod = "Licensing";
-                ImagXpress cIPress = new ImagXpress();
+                cIPress = new ImagXpress();
                 cIPress.Licensing.UnlockRuntime(1908224323, 373676816, 1341834559, 9743);
 
 
@@ -258,7 +261,7 @@ namespace Evreria.IPSLib
                 pMediumStream.Seek(0, System.IO.SeekOrigin.Begin);
 
                 sMethod = "LoadImage";
-                ImageX cImageX1 = ImageX.FromStream(cIPress, pMediumStream);
+                cImageX1 = ImageX.FromStream(cIPress, pMediumStream);
 
                 if (pLogMgr != null)
                 {
@@ -266,7 +269,7 @@ namespace Evreria.IPSLib
                     pLogMgr.Log(new ClsMessage(ClsIpsGlobal.Rm.GetMessage("CreateImageProcessor")), ClsLogging.enEntryTyp.Debug);
                 }
                 sMethod = "Create image processor";
-                Processor cImageProcessor = new Processor(cIPress, cImageX1);
+                cImageProcessor = new Processor(cIPress, cImageX1);
 
                 if (pLogMgr != null)
                 {
@@ -307,6 +310,13 @@ namespace Evreria.IPSLib
             {
                 throw new ClsException(exc, ClsIpsGlobal.Rm.GetMessage("IsEmptyFailed", ""), sMethod);
             }
+            finally
+            {
+                // Also when loading or measuring fails.
+                if (cImageProcessor != null) cImageProcessor.Dispose();
+                if (cImageX1 != null) cImageX1.Dispose();
+                if (cIPress != null) cIPress.Dispose();
+            }
         }
 
         /// <summary>
@@ -327,6 +337,9 @@ namespace Evreria.IPSLib
             )
         {
             string sMethod = "Start";
+            ImagXpress cIPress = null;
+            ImageX cImageX1 = null;
+            Processor cImageProcessor = null;
             try
             {
 
@@ -337,7 +350,7 @@ namespace Evreria.IPSLib
                 }
 
                 sMethod = "Licensing";
-                ImagXpress cIPress = new ImagXpress();
+                cIPress = new ImagXpress();
                 cIPress.Licensing.UnlockRuntime(1908224323, 373676816, 1341834559, 9743);
 
 
@@ -348,7 +361,7 @@ namespace Evreria.IPSLib
                 }
 
                 sMethod = "LoadImage";
-                ImageX cImageX1 = ImageX.FromFile(cIPress, pFileName);
+                cImageX1 = ImageX.FromFile(cIPress, pFileName);
 
                 if (pLogMgr != null)
                 {
@@ -356,7 +369,7 @@ namespace Evreria.IPSLib
                     pLogMgr.Log(new ClsMessage(ClsIpsGlobal.Rm.GetMessage("CreateImageProcessor")), ClsLogging.enEntryTyp.Debug);
                 }
                 sMethod = "Create image processor";
-                Processor cImageProcessor = new Processor(cIPress, cImageX1);
+                cImageProcessor = new Processor(cIPress, cImageX1);
 
                 if (pLogMgr != null)
                 {
@@ -403,6 +416,13 @@ namespace Evreria.IPSLib
                 else
                     throw new ClsException(exc, ClsIpsGlobal.Rm.GetMessage("IsEmptyFailed", pFileName), sMethod);
             }
+            finally
+            {
+                // Also when loading or measuring fails.
+                if (cImageProcessor != null) cImageProcessor.Dispose();
+                if (cImageX1 != null) cImageX1.Dispose();
+                if (cIPress != null) cIPress.Dispose();
+            }
         }
         /// <summary>
         /// Loads the page from a file. UseBinarize chooses which of the two measuring variants
@@ -424,6 +444,9 @@ namespace Evreria.IPSLib
                     )
         {
             string sMethod = "Start";
+            ImagXpress cIPress = null;
+            ImageX cImageX1 = null;
+            Processor cImageProcessor = null;
             try
             {
 
@@ -434,7 +457,7 @@ namespace Evreria.IPSLib
                 }
 
                 sMethod = "Licensing";
-                ImagXpress cIPress = new ImagXpress();
+                cIPress = new ImagXpress();
                 cIPress.Licensing.UnlockRuntime(1908224323, 373676816, 1341834559, 9743);
 
 
@@ -445,7 +468,7 @@ namespace Evreria.IPSLib
                 }
 
                 sMethod = "LoadImage";
-                ImageX cImageX1 = ImageX.FromFile(cIPress, pFileName);
+                cImageX1 = ImageX.FromFile(cIPress, pFileName);
 
                 if (pLogMgr != null)
                 {
@@ -453,7 +476,7 @@ namespace Evreria.IPSLib
                     pLogMgr.Log(new ClsMessage(ClsIpsGlobal.Rm.GetMessage("CreateImageProcessor")), ClsLogging.enEntryTyp.Debug);
                 }
                 sMethod = "Create image processor";
-                Processor cImageProcessor = new Processor(cIPress, cImageX1);
+                cImageProcessor = new Processor(cIPress, cImageX1);
 
                 if (pLogMgr != null)
                 {
@@ -513,6 +536,13 @@ namespace Evreria.IPSLib
                     throw new ClsException(exc, ClsIpsGlobal.Rm.GetMessage("IsEmptyFailed", ""), sMethod);
                 else
                     throw new ClsException(exc, ClsIpsGlobal.Rm.GetMessage("IsEmptyFailed", pFileName), sMethod);
+            }
+            finally
+            {
+                // Also when loading or measuring fails.
+                if (cImageProcessor != null) cImageProcessor.Dispose();
+                if (cImageX1 != null) cImageX1.Dispose();
+                if (cIPress != null) cIPress.Dispose();
             }
         }
 
@@ -536,6 +566,9 @@ namespace Evreria.IPSLib
                 )
         {
             string sMethod = "Start";
+            ImagXpress cIPress = null;
+            ImageX cImageX1 = null;
+            Processor cImageProcessor = null;
             try
             {
 
@@ -546,7 +579,7 @@ namespace Evreria.IPSLib
                 }
 
                 sMethod = "Licensing";
-                ImagXpress cIPress = new ImagXpress();
+                cIPress = new ImagXpress();
                 cIPress.Licensing.UnlockRuntime(1908224323, 373676816, 1341834559, 9743);
 
 
@@ -559,7 +592,7 @@ namespace Evreria.IPSLib
                 pMediumStream.Seek(0, System.IO.SeekOrigin.Begin);
 
                 sMethod = "LoadImage";
-                ImageX cImageX1 = ImageX.FromStream(cIPress, pMediumStream);
+                cImageX1 = ImageX.FromStream(cIPress, pMediumStream);
 
                 if (pLogMgr != null)
                 {
@@ -567,7 +600,7 @@ namespace Evreria.IPSLib
                     pLogMgr.Log(new ClsMessage(ClsIpsGlobal.Rm.GetMessage("CreateImageProcessor")), ClsLogging.enEntryTyp.Debug);
                 }
                 sMethod = "Create image processor";
-                Processor cImageProcessor = new Processor(cIPress, cImageX1);
+                cImageProcessor = new Processor(cIPress, cImageX1);
 
                 if (pLogMgr != null)
                 {
@@ -621,6 +654,13 @@ namespace Evreria.IPSLib
             catch (System.Exception exc)
             {
                 throw new ClsException(exc, ClsIpsGlobal.Rm.GetMessage("IsEmptyFailed", ""), sMethod);
+            }
+            finally
+            {
+                // Also when loading or measuring fails.
+                if (cImageProcessor != null) cImageProcessor.Dispose();
+                if (cImageX1 != null) cImageX1.Dispose();
+                if (cIPress != null) cIPress.Dispose();
             }
         }
 
